@@ -73,7 +73,7 @@ namespace Seldara.LVDR
                             forceRebootFlag,                            // force reboot flag
                             true);                                      // true = wait for install to complete
 
-                    if (deploymentResult.status != ConverterApi.ConverterAgentManagerDeploymentStatus.deploymentSuccess)
+                    if (deploymentResult.status != ConverterApi.ConverterAgentManagerDeploymentStatus.success)
                     {
                         result.isValid = false;
                         result.errorMsg = "Installing Converter Agent failed.";
