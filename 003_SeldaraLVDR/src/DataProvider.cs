@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.Data.SqlClient;
+using SqlConnection = MySqlConnector.MySqlConnection;
+using SqlCommand = MySqlConnector.MySqlCommand;
 using System.Windows.Forms;
 using Seldara.LVDR.DB;
+using LVDR_DataSetTableAdapters = Seldara.LVDR.DB.LVDR_DataSetTableAdapters;
 
 namespace Seldara.LVDR {
     [Serializable()]

@@ -1,7 +1,3 @@
-using Converter6_1Stub;
-using Com.Vmware.Vim25;
-using SshLib;
-using Seldara.LVDR;
 
 
 #pragma warning disable 0436

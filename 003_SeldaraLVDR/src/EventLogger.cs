@@ -26,6 +26,8 @@ namespace Seldara.LVDR
         public const int DISPLAYDETAILSTART = 8;
         public const int INITINFO = 9;
         public const int FATALERROR = 7;
+        public const int SOURCE_SYS_ERR = 3;
+        public const int SOURCE_COM_ERR = 4;
         public const string colDate = "datetime";
         public const string colMsg = "message";
         public const string colVal = "value";
