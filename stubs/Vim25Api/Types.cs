@@ -6,8 +6,8 @@ namespace Vim25Api {
   [Serializable] public class DynamicProperty { public string name; public object val; }
   [Serializable] public class ObjectContent { public ManagedObjectReference obj; public DynamicProperty[] propSet; }
   [Serializable] public class SelectionSpec { public string name; }
-  [Serializable] public class TraversalSpec : SelectionSpec { public string type, path; public bool skip, skipSpecified; public SelectionSpec[] selectSet; }
-  [Serializable] public class ObjectSpec { public ManagedObjectReference obj; public bool skip, skipSpecified; public SelectionSpec[] selectSet; }
+  [Serializable] public class TraversalSpec : SelectionSpec { public string type, path; public bool skip; public SelectionSpec[] selectSet; }
+  [Serializable] public class ObjectSpec { public ManagedObjectReference obj; public bool skip; public SelectionSpec[] selectSet; }
   [Serializable] public class PropertySpec { public string type; public bool all, allSpecified; public string[] pathSet; }
   [Serializable] public class PropertyFilterSpec { public PropertySpec[] propSet; public ObjectSpec[] objectSet; }
   [Serializable] public class AboutInfo { public string name, fullName, version, apiType, apiVersion; }
@@ -15,12 +15,12 @@ namespace Vim25Api {
     public AboutInfo about;
     public ManagedObjectReference rootFolder, propertyCollector, searchIndex, sessionManager, taskManager, extensionManager, fileManager, virtualDiskManager, customFieldsManager;
   }
-  [Serializable] public class UserSession { public string key, userName, fullName; public DateTime loginTime; }
+  [Serializable] public class UserSession { public string key, userName; }
 
   public enum TaskInfoState { queued, running, success, error }
   [Serializable] public class TaskInfo {
-    public string key, name, descriptionId, entityName; public ManagedObjectReference task, entity; public TaskInfoState state; public bool cancelled, cancelable;
-    public LocalizedMethodFault error; public object result; public int progress; public bool progressSpecified; public LocalizableMessage description;
+    public string key, name, descriptionId; public ManagedObjectReference task, entity; public TaskInfoState state; public bool cancelled, cancelable;
+    public LocalizedMethodFault error; public object result; public int progress; public LocalizableMessage description;
   }
   [Serializable] public class LocalizedMethodFault { public MethodFault fault; public string localizedMessage; }
   [Serializable] public class MethodFault { public LocalizedMethodFault faultCause; public LocalizableMessage[] faultMessage; }
@@ -44,14 +44,14 @@ namespace Vim25Api {
     public DateTime bootTime; public bool bootTimeSpecified;
   }
   public enum VirtualMachineToolsStatus { toolsNotInstalled, toolsNotRunning, toolsOld, toolsOk }
-  [Serializable] public class GuestInfo { public VirtualMachineToolsStatus toolsStatus; public bool toolsStatusSpecified; public string toolsVersion, guestFullName, ipAddress; }
+  [Serializable] public class GuestInfo { public VirtualMachineToolsStatus toolsStatus; public string toolsVersion, guestFullName, ipAddress; }
   [Serializable] public class VirtualMachineSummary { }
   [Serializable] public class VirtualMachineFileLayout { public VirtualMachineFileLayoutDiskLayout[] disk; public VirtualMachineFileLayoutSnapshotLayout[] snapshot; }
   [Serializable] public class VirtualMachineFileLayoutDiskLayout { public int key; public string[] diskFile; }
   [Serializable] public class VirtualMachineFileLayoutSnapshotLayout { public ManagedObjectReference key; public string[] snapshotFile; }
   [Serializable] public class VirtualMachineSnapshotInfo { public ManagedObjectReference currentSnapshot; public VirtualMachineSnapshotTree[] rootSnapshotList; }
   [Serializable] public class VirtualMachineSnapshotTree {
-    public ManagedObjectReference snapshot, vm; public int id; public bool idSpecified; public string name, description; public DateTime createTime;
+    public ManagedObjectReference snapshot, vm; public int id; public string name, description; public DateTime createTime;
     public VirtualMachineSnapshotTree[] childSnapshotList;
   }
   [Serializable] public class DiskChangeInfo { public long startOffset, length; public DiskChangeExtent[] changedArea; }
@@ -79,9 +79,9 @@ namespace Vim25Api {
   [Serializable] public class ComputeResourceConfigSpec { }
   [Serializable] public class ClusterConfigSpecEx : ComputeResourceConfigSpec { public ClusterDrsVmConfigSpec[] drsVmConfigSpec; }
   [Serializable] public class ClusterDrsVmConfigSpec { public ClusterDrsVmConfigInfo info; }
-  [Serializable] public class ClusterDrsVmConfigInfo { public ManagedObjectReference key; public bool enabled, enabledSpecified; public DrsBehavior behavior; public bool behaviorSpecified; }
+  [Serializable] public class ClusterDrsVmConfigInfo { public ManagedObjectReference key; public bool enabled, enabledSpecified; public DrsBehavior behavior; }
   public enum DrsBehavior { Manual, PartiallyAutomated, FullyAutomated }
-  [Serializable] public class ClusterConfigInfoEx { public ClusterDrsConfigInfo drsConfig; }
+  [Serializable] public class ClusterConfigInfoEx { public ClusterDrsConfigInfo drsConfig; public ClusterDrsVmConfigInfo[] drsVmConfig; }
   [Serializable] public class ClusterDrsConfigInfo { public bool enabled, enabledSpecified; }
   [Serializable] public class VirtualMachineProfileSpec { }
 
@@ -104,7 +104,7 @@ namespace Vim25Api {
   [Serializable] public class VirtualDeviceConnectInfo { public bool startConnected, connected; }
   [Serializable] public class VirtualDeviceBackingInfo { }
   [Serializable] public class VirtualDeviceFileBackingInfo : VirtualDeviceBackingInfo { public string fileName; public ManagedObjectReference datastore; }
-  [Serializable] public class VirtualDiskFlatVer2BackingInfo : VirtualDeviceFileBackingInfo { public string diskMode, changeId; public bool thinProvisioned, thinProvisionedSpecified; }
+  [Serializable] public class VirtualDiskFlatVer2BackingInfo : VirtualDeviceFileBackingInfo { public string diskMode, changeId; public bool thinProvisioned; }
   [Serializable] public class VirtualDiskRawDiskMappingVer1BackingInfo : VirtualDeviceFileBackingInfo { public string diskMode; }
   [Serializable] public class VirtualCdromIsoBackingInfo : VirtualDeviceFileBackingInfo { }
   [Serializable] public class VirtualDeviceDeviceBackingInfo : VirtualDeviceBackingInfo { public string deviceName; }
@@ -130,8 +130,8 @@ namespace Vim25Api {
   [Serializable] public class HostDatastoreBrowserSearchSpec {
     public FileQuery[] query; public FileQueryFlags details; public string[] matchPattern; public bool searchCaseInsensitive, searchCaseInsensitiveSpecified, sortFoldersFirst, sortFoldersFirstSpecified;
   }
-  [Serializable] public class HostDatastoreBrowserSearchResults { public string folderPath; public FileInfo[] file; }
-  [Serializable] public class FileInfo { public string path; public long fileSize; public bool fileSizeSpecified; }
+  [Serializable] public class HostDatastoreBrowserSearchResults { public FileInfo[] file; }
+  [Serializable] public class FileInfo { public string path; public long fileSize; }
 
   [Serializable] public class Extension {
     public string key, version; public Description description; public ExtensionClientInfo[] client; public ExtensionTaskTypeInfo[] taskList;
@@ -142,6 +142,7 @@ namespace Vim25Api {
   [Serializable] public class ExtensionTaskTypeInfo { public string taskID; }
   [Serializable] public class KeyValue { public string key, value; }
   [Serializable] public class VAppConfigInfo { }
+  [Serializable] public class VAppConfigSpec { }
   [Serializable] public class VirtualAppSummary { }
   [Serializable] public class CustomFieldDef { public int key; public string name, managedObjectType; }
   [Serializable] public class CustomFieldValue { public int key; }
