@@ -8,6 +8,7 @@ using System.Net.NetworkInformation;
 using System.Threading;
 using Seldara.LVDR.DB;
 using Tamir.SharpSsh.jsch;
+using SshLib;
 using Vim25Api;
 using System.Collections.Specialized;
 using System.Data;
@@ -2635,7 +2636,7 @@ namespace Seldara.LVDR {
                         // InvalidCastException, which ReconfigureData catches and logs, so the
                         // disks after it and the group entries of this VM are not recorded.
                         VirtualDeviceFileBackingInfo backing = (VirtualDeviceFileBackingInfo)disk.backing;
-                        string datastore = backing.datastore;
+                        ManagedObjectReference datastore = backing.datastore;
                         string filename = backing.fileName;
 
                         int unitNumber = -1;
