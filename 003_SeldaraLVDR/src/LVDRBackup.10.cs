@@ -8,9 +8,8 @@ using System.Linq;
 using System.Net;
 using System.Threading;
 using System.Windows.Forms;
-using Seldara.LVDR.Converter;
-using Seldara.LVDR.Converter.Types;
 using Vim25Api;
+using SshLib;
 
 namespace Seldara.LVDR
 {

@@ -11,6 +11,7 @@ using System.Web;
 using System.Web.Services.Protocols;
 
 using Vim25Api;
+using SshLib;
 
 namespace Seldara.LVDR
 {
@@ -528,7 +529,7 @@ namespace Seldara.LVDR
 
             VirtualMachine baseVM = null; // the corresponding lvdr baseVM
 
-            ArrayList vms = GetVmsInVc(null);
+            List<VirtualMachine> vms = GetVmsInVc(null);
 
             foreach (VirtualMachine vm in vms)
             {

@@ -8,9 +8,6 @@ using System.Threading;
 
 using Vim25Api;
 
-using Seldara.LVDR.Enum;
-using Seldara.LVDR.Exceptions;
-using Seldara.LVDR.ExternalAPIs;
 using Seldara.LVDR.DB;
 
 namespace Seldara.LVDR

@@ -299,7 +299,7 @@ namespace Seldara.LVDR
 			// The vmx is copied before the snapshot is taken, so the copy describes the disks
 			// without snapshot delta files. FixVmxFile later uses this copy to build the exported
 			// VM's configuration.
-			string vmxCopy = CopyVmxBeforeSnapshot(exportHostSystem, virtualMachine);
+			string vmxCopy = CopyVmxBeforeSnapshot(exportHostSystem, virtualMachine, false);
 			try
 			{
 				WriteToLog(virtualMachine, "VM-Powerstate: " + virtualMachine.Runtime.powerState + ", ConnectionState: " + virtualMachine.Runtime.connectionState, LOGLEVEL_TWO);
@@ -325,7 +325,7 @@ namespace Seldara.LVDR
 						// FT cannot be turned off the backup stops. An exception inside this block
 						// only logs a warning and the backup continues.
 						virtualMachine.FaultToleranceSecondaryVmHost = GetVirtualMachine(new VirtualMachine(((FaultTolerancePrimaryConfigInfo)(object)virtualMachine.Config.ftInfo).secondaries[0].Value)).Runtime.host;
-						object[] ftTaskResult = WaitForValues(virtualMachine, _service.TurnOffFaultToleranceForVM_Task(VirtualMachine.GetMOref(virtualMachine.Value)));
+						object[] ftTaskResult = WaitForValues(virtualMachine, _service.TurnOffFaultToleranceForVM_Task(VirtualMachine.GetMOref(virtualMachine.Value)), null);
 						if (ftTaskResult != null && ftTaskResult.Length != 0 && ftTaskResult[0].Equals(TaskInfoState.success))
 						{
 							WriteToLog(virtualMachine, SUCCESS, LOGLEVEL_TWO);
@@ -377,7 +377,7 @@ namespace Seldara.LVDR
 				{
 					vmsnFiles = FetchVmsnFilesVcenter(virtualMachine, null);
 				}
-				if (disksSupported && !CreateSnapshot(virtualMachine))
+				if (disksSupported && !CreateSnapshot(virtualMachine, QuiescingEnabled))
 				{
 					string mess2 = "ERROR: Failed to create snapshot.";
 					SetCustomField(CUST_FIELD_BACKUP_STATUS, "Failed (Create snapshot)", virtualMachine.Value);
@@ -432,7 +432,7 @@ namespace Seldara.LVDR
 						virtualMachine.InitBackupModeIncremental();
 						if (AllowBackupOfVMmemory(virtualMachine))
 						{
-							ExportFiles35(exportHostSystem, virtualMachine, new List<Disk>(), null, null, FetchFilesInDir(exportHostSystem, virtualMachine, virtualMachine.Config.files.vmPathName.Substring(0, virtualMachine.Config.files.vmPathName.LastIndexOf("/"))), verifyTernarySpeed: true);
+							ExportFiles35(exportHostSystem, virtualMachine, new List<Disk>(), null, null, FetchFilesInDir(exportHostSystem, virtualMachine, virtualMachine.Config.files.vmPathName.Substring(0, virtualMachine.Config.files.vmPathName.LastIndexOf("/")), false), memoryFileOnly: true);
 						}
 						if (ExportIncremental(virtualMachine, exportHostSystem, disksToExport, now))
 						{
@@ -499,7 +499,7 @@ namespace Seldara.LVDR
 			List<Disk> exportedDisks = new List<Disk>();
 			bool vmxFixed = false;
 			bool backupDirCreated = false;
-			if (CreateTargetBackupDir(exportHostSystem, virtualMachine, virtualMachine.Timestamp))
+			if (CreateTargetBackupDir(exportHostSystem, virtualMachine, virtualMachine.Timestamp, false))
 			{
 				backupDirCreated = true;
 				WriteToLog(virtualMachine, "Trying to export files now...", LOGLEVEL_TWO);
@@ -639,7 +639,7 @@ namespace Seldara.LVDR
 					vmxFixed = FixVmxFile(exportHostSystem, virtualMachine, exportedDisks, vmxCopy, virtualMachine.Timestamp);
 					if (AllowBackupOfVMsHavingSnapshot || AllowBackupOfVMmemory(virtualMachine))
 					{
-						FixVmsdFile(exportHostSystem, virtualMachine, exportedDisks, virtualMachine.Timestamp);
+						FixVmsdFile(exportHostSystem, virtualMachine, exportedDisks, virtualMachine.Timestamp, true, AllowBackupOfVMmemory(virtualMachine), virtualMachine.Runtime.powerState == VirtualMachinePowerState.suspended);
 					}
 					if (!IsEsx35compatible(exportHostSystem))
 					{
@@ -818,7 +818,7 @@ namespace Seldara.LVDR
 				// The .orig vmx left next to the source configuration is deleted from the
 				// datastore; a failure is only informational.
 				WriteToLog(virtualMachine, "Trying to delete the source vmx.orig file '" + virtualMachine.Config.files.vmPathName + ".orig'", LOGLEVEL_TWO);
-				DeleteFileVcenter(virtualMachine, virtualMachine.Config.files.vmPathName + ".orig", Datacenter.GetMOref(FindDatacenter(exportHostSystem).Id));
+				DeleteFileVcenter(virtualMachine, virtualMachine.Config.files.vmPathName + ".orig", Datacenter.GetMOref(FindDatacenter(exportHostSystem).Id), false);
 			}
 			catch (Exception ex)
 			{

@@ -17,7 +17,6 @@ using System.IO;
 using System.Management;
 using System.Net.Sockets;
 
-using Seldara.LVDRsmvSnapshot;
 using System.Xml.Serialization;
 using System.Xml.Schema;
 

@@ -284,7 +284,7 @@ namespace Seldara.LVDR
                             address2 = IPAddress.Parse(parameterValue);
                             // Skips addresses already reserved by any job, stopping at the
                             // exclusive end bound.
-                            while (this.IPaddressesProxyGlobal.Contains(ip.ToString()) && this.IPaddressIsBigger(address2, ip))
+                            while (this.IPaddressesProxyGlobal.Contains(ip.ToString()) && IPaddressIsBigger(address2, ip))
                             {
                                 ip = LVDRComponent.IncrementIP(ip);
                             }
@@ -292,7 +292,7 @@ namespace Seldara.LVDR
                             {
                                 base.WriteToLog(null, "Proxy IP detection, exceeded proxy group ip range (ip addresses in use), proceeding with next proxy group...", LOGLEVEL_THREE);
                             }
-                            else if (!this.IPaddressIsBigger(address2, ip))
+                            else if (!IPaddressIsBigger(address2, ip))
                             {
                                 base.WriteToLog(null, "Proxy IP detection, exceeded proxy group ip range, proceeding with next proxy group...", LOGLEVEL_THREE);
                             }

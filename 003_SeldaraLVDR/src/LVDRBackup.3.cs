@@ -15,7 +15,6 @@ using System.Xml;
 using Seldara.LVDR.DB;
 using Seldara.LVDR.DB.LVDR_DataSetTableAdapters;
 using Seldara.LVDR;
-using VimSoap;
 using PhysicalMachine = Seldara.LVDR.DB.LVDR_DataSet.PhysicalMachineRow;
 
 namespace Seldara.LVDR
@@ -36,7 +35,7 @@ namespace Seldara.LVDR
             // These references are shared across runs: VMs locked here are removed from this same
             // table in the finally block, so other runs stop treating them as busy.
             this.VMsRunningBackup = VMsRunningBackup;
-            LVDRBackup.IPaddressesProxyGlobal = IPsGloballyInUse;
+            this.IPaddressesProxyGlobal = IPsGloballyInUse;
             this.bw = bw;
 
             // DONT PERFORM THE BACKUP with no Schedule
@@ -243,10 +242,10 @@ namespace Seldara.LVDR
                         }).Name + ")";
                     } else if (hostList.Find(
                         delegate(HostSystem match) {
-                            return match.HostMor == _runNowValue;
+                            return match.Id == _runNowValue;
                         }) != null) {
                         subject += " (Host: " + hostList.Find(delegate(HostSystem match) {
-                            return match.HostMor == _runNowValue;
+                            return match.Id == _runNowValue;
                         }).Name + ")";
                     } else if (resourcePoolList.Find(
                         delegate(ResourcePool match) {
@@ -257,17 +256,17 @@ namespace Seldara.LVDR
                         }).Name + ")";
                     } else if (folderList.Find(
                         delegate(VmFolder match) {
-                            return match.VmFolderMor == _runNowValue;
+                            return match.Id == _runNowValue;
                         }) != null) {
                         subject += " (VmFolder: " + folderList.Find(delegate(VmFolder match) {
-                            return match.VmFolderMor == _runNowValue;
+                            return match.Id == _runNowValue;
                         }).Name + ")";
                     } else if (HostFolderListFull.Find(
                         delegate(HostFolder match) {
-                            return match.HostFolderMor == _runNowValue;
+                            return match.Id == _runNowValue;
                         }) != null) {
                         subject += " (HostFolder: " + HostFolderListFull.Find(delegate(HostFolder match) {
-                            return match.HostFolderMor == _runNowValue;
+                            return match.Id == _runNowValue;
                         }).Name + ")";
                     } else if (vAppList.Find(
                         delegate(VirtualApp match) {
@@ -463,7 +462,7 @@ namespace Seldara.LVDR
                         LVDR_DataSet.BackupGroupVmIncBrootRow dr = (LVDR_DataSet.BackupGroupVmIncBrootRow)rows[i];
 
                         VirtualMachine tmp1 = vmList.Find(delegate(VirtualMachine match) {
-                            return match.Value == dr.virtualmachine;
+                            return match.Value == dr.vmValue;
                         });
 
                         if (tmp1 == null) {

@@ -16,11 +16,9 @@ using Microsoft.Win32;
 using Seldara.LVDR.DB;
 using System.Web.Services.Protocols;
 using System.Security.Authentication;
-using Seldara.DSE.EDS.ScriptCode;
 using System.Net.Security;
 using Vim25Api;
 using System.ComponentModel;
-using LVDRLib;
 
 
 

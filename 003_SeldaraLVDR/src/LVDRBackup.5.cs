@@ -120,7 +120,7 @@ namespace Seldara.LVDR
                 return;
             }
 
-            UpdateProgressThread(PROGRESS_STEP_0, vm); // increase progress bar 0%    
+            UpdateProgressThread(PROGRESS_STEP_0, vm, null); // increase progress bar 0%    
 
             vm.Timestamp = timestamp;
 
@@ -147,7 +147,7 @@ namespace Seldara.LVDR
             }
 
 
-            if (dbData.DataSet.BackupGroups.FindByName(_backupGroup) == null)
+            if (DbData.DataSet.BackupGroups.FindByName(_backupGroup) == null)
             {
                 WriteToLog(vm, "BackupGroup could not be found!", LOGLEVEL_TWO);
             }
@@ -180,13 +180,13 @@ namespace Seldara.LVDR
             long addedtotalCapacityInKB = 0;
             try
             {
-                if (dbData.DataSet.PhysicalMachine.FindByhost(pm.host) == null || string.IsNullOrEmpty(dbData.DataSet.PhysicalMachine.FindByhost(pm.host).DiskSpaceInKB))
+                if (DbData.DataSet.PhysicalMachine.FindByhost(pm.host) == null || string.IsNullOrEmpty(DbData.DataSet.PhysicalMachine.FindByhost(pm.host).DiskSpaceInKB))
                 {
                     eLog.Add(vm, 6, "\r\n\tTotal Disk Space: \t\t<Failed>");
                 }
                 else
                 {
-                    totalCapacityInKB = Int64.Parse(dbData.DataSet.PhysicalMachine.FindByhost(pm.host).DiskSpaceInKB);
+                    totalCapacityInKB = Int64.Parse(DbData.DataSet.PhysicalMachine.FindByhost(pm.host).DiskSpaceInKB);
                     eLog.Add(vm, 6, "\r\n\tTotal Disk Space: \t\t" + ConvertKbToGB(totalCapacityInKB) + " GB");
                 }
             }
@@ -196,7 +196,7 @@ namespace Seldara.LVDR
                 eLog.Add(vm, 5, "Unable to read the total capacity of attached harddiscs");
                 try
                 {
-                    WriteToLog(vm, "INFO: " + dbData.DataSet.PhysicalMachine.FindByhost(pm.host).DiskSpaceInKB, LOGLEVEL_THREE);
+                    WriteToLog(vm, "INFO: " + DbData.DataSet.PhysicalMachine.FindByhost(pm.host).DiskSpaceInKB, LOGLEVEL_THREE);
                 }
                 catch { }
             }
@@ -256,7 +256,7 @@ namespace Seldara.LVDR
             bool incrementalPtoV = false;
             try
             {
-                incrementalPtoV = Boolean.Parse(dbData.FindByBackupGroupExportMethodName(_backupGroup, ExportMethod, "ptovIncremental").Value.Trim());
+                incrementalPtoV = Boolean.Parse(DbData.FindByBackupGroupExportMethodName(_backupGroup, ExportMethod, "ptovIncremental").Value.Trim());
             }
             catch
             {
@@ -740,7 +740,7 @@ namespace Seldara.LVDR
                 {
 
                     // disable selected disks
-                    if (dbData.DataSet.DisabledElements.Select("backupgroup='" + EscapeFilterValue(_backupGroup) + "'").Length > 0)
+                    if (DbData.DataSet.DisabledElements.Select("backupgroup='" + EscapeFilterValue(_backupGroup) + "'").Length > 0)
                     {
                         foreach (PhysicalMachineDisk o in DbData.physicalDisks)
                         {
@@ -1043,9 +1043,9 @@ namespace Seldara.LVDR
 
                 converterHelperVmNetworkParams.staticNetworkParams = new ConverterHelperVmNetworkParamsStaticNetworkParams();
 
-                converterHelperVmNetworkParams.staticNetworkParams.gateway = dbData.FindByBackupGroupExportMethodName(_backupGroup, ExportMethod, "ptovHelperGW").Value.Trim();
-                converterHelperVmNetworkParams.staticNetworkParams.hostname = dbData.FindByBackupGroupExportMethodName(_backupGroup, ExportMethod, "ptovHelperIP").Value.Trim();
-                converterHelperVmNetworkParams.staticNetworkParams.subnetMask = dbData.FindByBackupGroupExportMethodName(_backupGroup, ExportMethod, "ptovHelperNM").Value.Trim();
+                converterHelperVmNetworkParams.staticNetworkParams.gateway = DbData.FindByBackupGroupExportMethodName(_backupGroup, ExportMethod, "ptovHelperGW").Value.Trim();
+                converterHelperVmNetworkParams.staticNetworkParams.hostname = DbData.FindByBackupGroupExportMethodName(_backupGroup, ExportMethod, "ptovHelperIP").Value.Trim();
+                converterHelperVmNetworkParams.staticNetworkParams.subnetMask = DbData.FindByBackupGroupExportMethodName(_backupGroup, ExportMethod, "ptovHelperNM").Value.Trim();
 
                 converterHelperVmNetworkParams.useDhcp = false;
                 converterHelperVmNetworkParams.useDhcpSpecified = true;
@@ -1076,7 +1076,7 @@ namespace Seldara.LVDR
                 string oldjobref = "";
                 try
                 {
-                    oldjobref = dbData.FindByBackupGroupExportMethodName(_backupGroup, ExportMethod, "ptovJobID").Value.Trim();
+                    oldjobref = DbData.FindByBackupGroupExportMethodName(_backupGroup, ExportMethod, "ptovJobID").Value.Trim();
                 }
                 catch
                 {
@@ -1117,7 +1117,7 @@ namespace Seldara.LVDR
                     //Added for Incremental
                     if (incrJobExists)
                     {
-                        string jobref = dbData.FindByBackupGroupExportMethodName(_backupGroup, ExportMethod, "ptovJobID").Value.Trim();
+                        string jobref = DbData.FindByBackupGroupExportMethodName(_backupGroup, ExportMethod, "ptovJobID").Value.Trim();
                         var jobMoRef = new ConverterApi.ManagedObjectReference();
                         jobMoRef.type = "ConverterServerConversionConversionJob";
                         jobMoRef.Value = jobref;
@@ -1220,8 +1220,8 @@ namespace Seldara.LVDR
                         //Store job ID: used for Incremental V2V
                         if (incrementalPtoV && !incrJobExists && !jobIdStored)
                         {
-                            dbData.ChangeValueOfMethodParameter(_backupGroup, "import", "ptovJobID", jobInfo.job.Value);
-                            dbData.UpdateParameters();
+                            DbData.ChangeValueOfMethodParameter(_backupGroup, "import", "ptovJobID", jobInfo.job.Value);
+                            DbData.UpdateParameters();
                             jobIdStored = true;
                         }
 
@@ -1360,7 +1360,7 @@ namespace Seldara.LVDR
             eLog.Add(vm, 0, "Export succeeded");
             eLog.Add(vm, 6, "\r\n\tStatus: SUCCESS\r\n");
 
-            UpdateProgressThread(PROGRESS_STEP_2, vm); // increase progress bar 50%
+            UpdateProgressThread(PROGRESS_STEP_2, vm, null); // increase progress bar 50%
 
             //Unregister the full backup (incremental doesnt need that)
             if (!incrementalPtoV)

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Collections;
 using System.Threading;
 using Seldara.LVDR;
-using VMWareEsx35.Datastructs;
 using Vim25Api;
 using System.Management;
 
@@ -156,7 +155,7 @@ namespace Seldara.LVDR {
 						{
 							foreach (HostSystem h3 in exportHosts)
 							{
-								if (IsValidExportHost(h3, vmInBackupGroup))
+								if (IsValidExportHost(h3, vmInBackupGroup, null))
 								{
 									runValid = true;
 									break;
@@ -424,7 +423,7 @@ namespace Seldara.LVDR {
 						Hashtable htHostsWithEThreads = new Hashtable();
 						foreach (HostSystem h3 in exportHosts)
 						{
-							if (IsValidExportHost(h3, VMtoBackup))
+							if (IsValidExportHost(h3, VMtoBackup, null))
 							{
 								if (!htHostsWithEThreads.Contains(h3.Name))
 								{
@@ -543,7 +542,7 @@ namespace Seldara.LVDR {
                                 if (htHostsWithEThreads.Contains(h3.Name))
                                 {
 									WriteToLog(VMtoBackup, VMtoBackup.Name + " host skipped: " + h3.Name, LOGLEVEL_THREE);
-									WriteToLog(VMtoBackup, VMtoBackup.Name + " incB conditon: !suppress: " + !SuppressIncrementalBackup + " incIncBcomp: " + IsIncrementalCompatible(VMtoBackup) + " jobs: " + htHostsWithEThreads[h3.Name] + " hasBase: " + !string.IsNullOrEmpty(VMtoBackup.BaseVMincBmorValue) + " validHost: " + IsValidExportHost(h3, VMtoBackup), LOGLEVEL_THREE);
+									WriteToLog(VMtoBackup, VMtoBackup.Name + " incB conditon: !suppress: " + !SuppressIncrementalBackup + " incIncBcomp: " + IsIncrementalCompatible(VMtoBackup) + " jobs: " + htHostsWithEThreads[h3.Name] + " hasBase: " + !string.IsNullOrEmpty(VMtoBackup.BaseVMincBmorValue) + " validHost: " + IsValidExportHost(h3, VMtoBackup, null), LOGLEVEL_THREE);
                                 }
                             }
 

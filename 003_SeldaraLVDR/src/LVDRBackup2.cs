@@ -4,7 +4,6 @@ using System.Net;
 using System.Data;
 using System.Threading;
 using System.Diagnostics;
-using Seldara.LVDRVmCom;
 using System.Collections.Generic;
 
 using Vim25Api;
@@ -22,7 +21,7 @@ namespace Seldara.LVDR
 			try
 			{
 				// Fetching the target VM
-				WriteToLog(v,"Detecting target VM ... (" + currentDatacenterMap[v].Name + ")", LogLevels.LOGLEVEL_TWO);
+				WriteToLog(v,"Detecting target VM ... (" + currentDatacenterMap[v].Name + ")", LOGLEVEL_TWO);
 
 				// When incremental backup is suppressed, null means a full backup.
 				if (SuppressIncrementalBackup)
@@ -45,13 +44,13 @@ namespace Seldara.LVDR
 
 				if (currentDatacenterMap.Count == 0)
 				{
-					WriteToLog(v,"ERROR: Failed to fetch incremental target VM (current datacenter not set)", LogLevels.LOGLEVEL_TWO);
+					WriteToLog(v,"ERROR: Failed to fetch incremental target VM (current datacenter not set)", LOGLEVEL_TWO);
 					return null;
 				}
 
 				if (!IsIncrementalCompatible(v))
 				{
-					WriteToLog(v,"ERROR: Failed to fetch incremental target VM (not incB compatible)", LogLevels.LOGLEVEL_TWO);
+					WriteToLog(v,"ERROR: Failed to fetch incremental target VM (not incB compatible)", LOGLEVEL_TWO);
 					return null;
 				}
 
@@ -60,7 +59,7 @@ namespace Seldara.LVDR
 				// Check if backup generations are fetched
 				if (targets == null || targets.Rows.Count<1)
 				{
-					WriteToLog(v,"Could not detect incB target VM.", LogLevels.LOGLEVEL_TWO);
+					WriteToLog(v,"Could not detect incB target VM.", LOGLEVEL_TWO);
 					return null;
 				}
 				v.IncrementalBaseVMcount = targets.Rows.Count;
@@ -69,7 +68,7 @@ namespace Seldara.LVDR
                 // datastore is discarded, so the generation lookup decides instead.
                 if (!string.IsNullOrEmpty(targetDatastore) && !targetDatastore.ToLower().Contains(BackupDatastore.ToLower()))
                 {
-                    WriteToLog(v, "FindIncrementalTarget detected targetDatastore change: " + targetDatastore + " -> " + BackupDatastore, LogLevels.LOGLEVEL_TWO);
+                    WriteToLog(v, "FindIncrementalTarget detected targetDatastore change: " + targetDatastore + " -> " + BackupDatastore, LOGLEVEL_TWO);
                     targetDatastore = null;
                 }
 
@@ -77,16 +76,16 @@ namespace Seldara.LVDR
 				{
 					foreach (DataRow row in targets.Rows)
 					{
-						WriteToLog(v,"FindIncrementalTarget: " + row[DTA_COL_DIR], LogLevels.LOGLEVEL_THREE);
+						WriteToLog(v,"FindIncrementalTarget: " + row[DTA_COL_DIR], LOGLEVEL_THREE);
 					}
 					//Taking the latest available generations as current target
 					targetDatastore = targets.Rows[targets.Rows.Count-1][DTA_COL_DIR]+"/"; 
-					WriteToLog(v,"Using target VM from generations lookup", LogLevels.LOGLEVEL_TWO);
+					WriteToLog(v,"Using target VM from generations lookup", LOGLEVEL_TWO);
 				}
 				else
 				{
-					WriteToLog(v,"Using target VM previously logged to Local DS-VDR database", LogLevels.LOGLEVEL_TWO);
-					WriteToLog(v, "FindIncrementalTarget (DB): " + targetDatastore, LogLevels.LOGLEVEL_TWO);
+					WriteToLog(v,"Using target VM previously logged to Local DS-VDR database", LOGLEVEL_TWO);
+					WriteToLog(v, "FindIncrementalTarget (DB): " + targetDatastore, LOGLEVEL_TWO);
 				}
 
                 // Only the file name after the last slash is kept, so it can be looked up inside
@@ -105,12 +104,12 @@ namespace Seldara.LVDR
 					v.VmIncBaseContainer = targetDatastore;
 
 					WriteToLog(v,"Target VM detected: " + v.BaseVMincBmorValue
-						+ " path: " + v.VmIncBaseContainer, LogLevels.LOGLEVEL_TWO);
+						+ " path: " + v.VmIncBaseContainer, LOGLEVEL_TWO);
 
                     // Found success state name folder
 					if(!FindFileOrDirectory(v, v.VmIncBaseContainer + VDR_SUCC_DIR,false))
 					{
-						WriteToLog(v,"WARNING: Could not detect success state at target VM (inremental backup), full backup forced.", LogLevels.LOGLEVEL_TWO);
+						WriteToLog(v,"WARNING: Could not detect success state at target VM (inremental backup), full backup forced.", LOGLEVEL_TWO);
 						v.BaseVMincBmorValue = null;
                         v.VmIncBaseContainer = null;
 						return null;
@@ -118,19 +117,19 @@ namespace Seldara.LVDR
                     // Found delta log file
 					if (!FindFileOrDirectory(v, v.VmIncBaseContainer + "dsvdr_delta.log",true))
 					{
-						WriteToLog(v, "WARNING: Could not detect lvdr_log at target VM (inremental backup), full backup forced.", LogLevels.LOGLEVEL_TWO);
+						WriteToLog(v, "WARNING: Could not detect lvdr_log at target VM (inremental backup), full backup forced.", LOGLEVEL_TWO);
 						v.BaseVMincBmorValue = null;
 						v.VmIncBaseContainer = null;
 						return null;
 					}
 
-					WriteToLog(v,"Selected target VM: " + targetDatastore + vmxFilename, LogLevels.LOGLEVEL_TWO);
-					WriteToLog(v,LogLines.SUCCESS, LogLevels.LOGLEVEL_TWO);
+					WriteToLog(v,"Selected target VM: " + targetDatastore + vmxFilename, LOGLEVEL_TWO);
+					WriteToLog(v,SUCCESS, LOGLEVEL_TWO);
 					return v.BaseVMincBmorValue;
 				}
 				else
 				{
-					WriteToLog(v,"No registered backup VM in vCenter, trying to re-register.", LogLevels.LOGLEVEL_THREE);
+					WriteToLog(v,"No registered backup VM in vCenter, trying to re-register.", LOGLEVEL_THREE);
 
 					//Not found in DB, no matching VM found, but some generation backups are available from datastore
 					//  -> use newest generation and register it to vCenter
@@ -157,12 +156,12 @@ namespace Seldara.LVDR
 					}
 					if (registerFolderRP == null)
 					{
-						WriteToLog(v,"Local DS-VDR Backup resource pool not created. Using root resource pool instead", LogLevels.LOGLEVEL_TWO);
+						WriteToLog(v,"Local DS-VDR Backup resource pool not created. Using root resource pool instead", LOGLEVEL_TWO);
 						registerFolderRP = cr.ResourcePool;
 					}
 
                     WriteToLog(v, "RegisterHost: " + exportHostSystem.Name
-                            + ", Datacenter: " + FindDatacenter(exportHostSystem).Name, LogLevels.LOGLEVEL_TWO);
+                            + ", Datacenter: " + FindDatacenter(exportHostSystem).Name, LOGLEVEL_TWO);
 
 					ManagedObjectReference registerFolderVM = null;
 					// Get folder for registering the incremental backup VM
@@ -221,11 +220,11 @@ namespace Seldara.LVDR
 					}
 					catch (Exception ex)
 					{
-						WriteToLog(v,"WARNING: Failed to unregister (findIncrementalBase): " + ex.ToString(), LogLevels.LOGLEVEL_THREE);
+						WriteToLog(v,"WARNING: Failed to unregister (findIncrementalBase): " + ex.ToString(), LOGLEVEL_THREE);
                     }
 					if (!success)
 					{
-						WriteToLog(v,"WARNING: Failed to unregister a VM with same name, while trying to register the current incremental target VM", LogLevels.LOGLEVEL_TWO);
+						WriteToLog(v,"WARNING: Failed to unregister a VM with same name, while trying to register the current incremental target VM", LOGLEVEL_TWO);
 					}
 
 					// Result layout: [0] task state, [1] fault on failure, [2] reference of the
@@ -248,12 +247,12 @@ namespace Seldara.LVDR
 						v.VmIncBaseContainer = targetDatastore;
 
 						WriteToLog(v,"Target VM detected: " + v.BaseVMincBmorValue
-							+ " path: " + v.VmIncBaseContainer + " MOR: " + v.BaseVMincBmorValue, LogLevels.LOGLEVEL_TWO);
+							+ " path: " + v.VmIncBaseContainer + " MOR: " + v.BaseVMincBmorValue, LOGLEVEL_TWO);
 						// Find the backup success state directory
 
                         if (!FindFileOrDirectory(v, v.VmIncBaseContainer + VDR_SUCC_DIR,false))
 						{
-							WriteToLog(v,"WARNING: Could not detect success state at target VM (inremental backup), full backup forced.", LogLevels.LOGLEVEL_TWO);
+							WriteToLog(v,"WARNING: Could not detect success state at target VM (inremental backup), full backup forced.", LOGLEVEL_TWO);
 							v.BaseVMincBmorValue = null;
 							v.VmIncBaseContainer = null;
 							return null;
@@ -261,28 +260,28 @@ namespace Seldara.LVDR
 						//Validate the delta logs
 						if (!FindFileOrDirectory(v, v.VmIncBaseContainer + "dsvdr_delta.log",true))
 						{
-							WriteToLog(v, "WARNING: Could not detect lvdr_log at target VM (inremental backup), full backup forced.", LogLevels.LOGLEVEL_TWO);
+							WriteToLog(v, "WARNING: Could not detect lvdr_log at target VM (inremental backup), full backup forced.", LOGLEVEL_TWO);
 							v.BaseVMincBmorValue = null;
 							v.VmIncBaseContainer = null;
 							return null;
 						}					
 
-						WriteToLog(v,"Selected target VM: " + targetDatastore + vmxFilename, LogLevels.LOGLEVEL_TWO);
-						WriteToLog(v,LogLines.SUCCESS, LogLevels.LOGLEVEL_TWO);
+						WriteToLog(v,"Selected target VM: " + targetDatastore + vmxFilename, LOGLEVEL_TWO);
+						WriteToLog(v,SUCCESS, LOGLEVEL_TWO);
 						return v.BaseVMincBmorValue;
 					}
 					else
 					{
-						WriteToLog(v,"Selected target VM generation (invalid, failed to register in vCenter): " + targetDatastore + vmxFilename, LogLevels.LOGLEVEL_TWO);
-						WriteToLog(v,((LocalizedMethodFault)result[1]).localizedMessage, LogLevels.LOGLEVEL_THREE);
+						WriteToLog(v,"Selected target VM generation (invalid, failed to register in vCenter): " + targetDatastore + vmxFilename, LOGLEVEL_TWO);
+						WriteToLog(v,((LocalizedMethodFault)result[1]).localizedMessage, LOGLEVEL_THREE);
 					}
 				}
 			}
 			catch(Exception ex)
 			{
 				WriteToLog(v,"ERROR: Failed to fetch incremental target VM on: " + currentDatacenterMap[v].Name
-                   				+ ", " + BackupDir35(v, v.Timestamp) + v.Name + ".vmx", LogLevels.LOGLEVEL_TWO);
-				WriteToLog(v,ex.ToString(), LogLevels.LOGLEVEL_TWO);
+                   				+ ", " + BackupDir35(v, v.Timestamp) + v.Name + ".vmx", LOGLEVEL_TWO);
+				WriteToLog(v,ex.ToString(), LOGLEVEL_TWO);
 			}
 			// Every path that does not return a base ends here with both fields cleared, so a full
 			// backup is taken.
@@ -307,7 +306,7 @@ namespace Seldara.LVDR
                 if (!IsValidRegisterHost(h, vm))
                 {
                     WriteToLog(vm, "Invalid RegisterHost: " + h.Name,
-                                LogLevels.LOGLEVEL_THREE);
+                                LOGLEVEL_THREE);
                     continue;
                 }
                 if (h.RegisteredBackupsCount < min)
@@ -342,7 +341,7 @@ namespace Seldara.LVDR
             // "ha-datacenter" path.
             if (exportHostSystem.Config.product.version.IndexOf("3.0") == 0)
             {
-                WriteToLog(v, "Detected ESX 3.0, using vCenter for registration...", LogLevels.LOGLEVEL_TWO);
+                WriteToLog(v, "Detected ESX 3.0, using vCenter for registration...", LOGLEVEL_TWO);
                 binding = GetVimVcenter(v);
                 // The prefix removed is 15 characters plus the length of the backup datastore
                 // name, which leaves a path relative to the datastore named in dsName.
@@ -359,11 +358,11 @@ namespace Seldara.LVDR
                     + FindFileName(vmnamec))
                     + "?dcPath=ha-datacenter&dsName=" + BackupDatastore;
                 WriteToLog(v, binding.CookieContainer + " " + binding.CookieContainer.Count,
-                            LogLevels.LOGLEVEL_THREE);
+                            LOGLEVEL_THREE);
             }
 
             WriteToLog(v, "Fix vmsd, connecting: " + url,
-                        LogLevels.LOGLEVEL_TWO);
+                        LOGLEVEL_TWO);
             HttpWebRequest request = null;
             HttpWebResponse response = null;
             // The loop stops as soon as a response arrives, with at most three attempts. A failure
@@ -381,7 +380,7 @@ namespace Seldara.LVDR
                 }
                 catch (Exception ex)
                 {
-                    WriteToLog(v, "Failed to connect to ESX:\r\n" + ex.ToString(), LogLevels.LOGLEVEL_TWO);
+                    WriteToLog(v, "Failed to connect to ESX:\r\n" + ex.ToString(), LOGLEVEL_TWO);
                     return false;
                 }
                 try
@@ -459,7 +458,7 @@ namespace Seldara.LVDR
                             String line2 = FixVmsdFileLine(v, nextline, disks, ref foundDVS);
                             if (line2 != null)
                             {
-                                WriteToLog(v, "---> " + line2, LogLevels.LOGLEVEL_THREE);
+                                WriteToLog(v, "---> " + line2, LOGLEVEL_THREE);
                                 sr.WriteLine(line2);
                             }
                         }
@@ -468,7 +467,7 @@ namespace Seldara.LVDR
             }
             catch (Exception ex)
             {
-                WriteToLog(v, "Failed to read/parse vmsd file:\r\n" + ex.ToString(), LogLevels.LOGLEVEL_THREE);
+                WriteToLog(v, "Failed to read/parse vmsd file:\r\n" + ex.ToString(), LOGLEVEL_THREE);
                 url = null;
                 request = null;
                 return false;
@@ -498,7 +497,7 @@ namespace Seldara.LVDR
                     + "?dcPath=ha-datacenter&dsName=" + BackupDatastore;
             }
             WriteToLog(v, "Fix vmsd, uploading: " + url,
-                        LogLevels.LOGLEVEL_TWO);
+                        LOGLEVEL_TWO);
             request = (HttpWebRequest)WebRequest.Create(url);
             request.PreAuthenticate = true;
             request.Method = "PUT";
@@ -524,13 +523,13 @@ namespace Seldara.LVDR
                 }
                 using (HttpWebResponse resp = (HttpWebResponse)request.GetResponse())
                 {
-                    WriteToLog(v, resp.StatusCode + "", LogLevels.LOGLEVEL_TWO);
-                    WriteToLog(v, resp.Server, LogLevels.LOGLEVEL_TWO);
+                    WriteToLog(v, resp.StatusCode + "", LOGLEVEL_TWO);
+                    WriteToLog(v, resp.Server, LOGLEVEL_TWO);
                     using (Stream respStream = resp.GetResponseStream())
                     {
                         using (StreamReader sr2 = new StreamReader(respStream))
                         {
-                            WriteToLog(v, sr2.ReadToEnd(), LogLevels.LOGLEVEL_TWO);
+                            WriteToLog(v, sr2.ReadToEnd(), LOGLEVEL_TWO);
                         }
                     }
                 }
@@ -538,7 +537,7 @@ namespace Seldara.LVDR
             catch (Exception ex)
             {
                 WriteToLog(v, "WARNING: Failed to upload changed vmsd file", EventLogEntryType.Warning, 17, true);
-                WriteToLog(v, ex.ToString(), LogLevels.LOGLEVEL_THREE);
+                WriteToLog(v, ex.ToString(), LOGLEVEL_THREE);
                 return false;
             }
             finally
@@ -571,7 +570,7 @@ namespace Seldara.LVDR
 
             if (result[0].Equals(TaskInfoState.success))
             {
-                WriteToLog(targetVm, "SUCCESS (Re-Register VM in vCenter)", LogLevels.LOGLEVEL_TWO);
+                WriteToLog(targetVm, "SUCCESS (Re-Register VM in vCenter)", LOGLEVEL_TWO);
                 ManagedObjectReference val = (ManagedObjectReference)result[2];
                 // The registration gives a new reference, so the caller's object is replaced and
                 // reloaded.
@@ -598,7 +597,7 @@ namespace Seldara.LVDR
             string url = null;
             if (exportHostSystem.Config.product.version.IndexOf("3.0") == 0)
             {
-                WriteToLog(v, "Detected ESX 3.0, using vCenter for registration...", LogLevels.LOGLEVEL_TWO);
+                WriteToLog(v, "Detected ESX 3.0, using vCenter for registration...", LOGLEVEL_TWO);
                 binding = GetVimVcenter(v);
                 url = binding.Url.Substring(0, binding.Url.LastIndexOf("/")) + "/folder/"
                     + EscapeCharsUrl(BackupDirAgent(v, vmtimestamp).Substring(15 + BackupDatastore.Length)
@@ -613,11 +612,11 @@ namespace Seldara.LVDR
                     + FindFileName(v.Config.files.vmPathName) + origExtens)
                     + "?dcPath=ha-datacenter&dsName=" + BackupDatastore;
                 WriteToLog(v, binding.CookieContainer + " " + binding.CookieContainer.Count,
-                            LogLevels.LOGLEVEL_THREE);
+                            LOGLEVEL_THREE);
             }
 
             WriteToLog(v, "Fix vmx, connecting: " + url,
-                        LogLevels.LOGLEVEL_TWO);
+                        LOGLEVEL_TWO);
             HttpWebRequest request = null;
             HttpWebResponse response = null;
             for (int i = 0; response == null && i < 3; i++)
@@ -631,7 +630,7 @@ namespace Seldara.LVDR
                 }
                 catch (Exception ex)
                 {
-                    WriteToLog(v, "Failed to connect to ESX:\r\n" + ex.ToString(), LogLevels.LOGLEVEL_TWO);
+                    WriteToLog(v, "Failed to connect to ESX:\r\n" + ex.ToString(), LOGLEVEL_TWO);
                     return false;
                 }
                 try
@@ -679,7 +678,7 @@ namespace Seldara.LVDR
                         line = FixVmxFileLine(v, line, disks, ref foundDVS);
                         if (line != null)
                         {
-                            WriteToLog(v, "---> " + line, LogLevels.LOGLEVEL_THREE);
+                            WriteToLog(v, "---> " + line, LOGLEVEL_THREE);
                             sr.WriteLine(line);
                         }
                     }
@@ -700,7 +699,7 @@ namespace Seldara.LVDR
             }
             catch (Exception ex)
             {
-                WriteToLog(v, "Failed to read/parse vmx file:\r\n" + ex.ToString(), LogLevels.LOGLEVEL_THREE);
+                WriteToLog(v, "Failed to read/parse vmx file:\r\n" + ex.ToString(), LOGLEVEL_THREE);
                 url = null;
                 request = null;
                 return false;
@@ -731,7 +730,7 @@ namespace Seldara.LVDR
             }
 
             WriteToLog(v, "Fix vmx, uploading: " + url,
-                        LogLevels.LOGLEVEL_TWO);
+                        LOGLEVEL_TWO);
             request = (HttpWebRequest)WebRequest.Create(url);
             request.PreAuthenticate = true;
             request.Method = "PUT";
@@ -755,13 +754,13 @@ namespace Seldara.LVDR
                 }
                 using (HttpWebResponse resp = (HttpWebResponse)request.GetResponse())
                 {
-                    WriteToLog(v, resp.StatusCode + "", LogLevels.LOGLEVEL_TWO);
-                    WriteToLog(v, resp.Server, LogLevels.LOGLEVEL_TWO);
+                    WriteToLog(v, resp.StatusCode + "", LOGLEVEL_TWO);
+                    WriteToLog(v, resp.Server, LOGLEVEL_TWO);
                     using (Stream respStream = resp.GetResponseStream())
                     {
                         using (StreamReader sr2 = new StreamReader(respStream))
                         {
-                            WriteToLog(v, sr2.ReadToEnd(), LogLevels.LOGLEVEL_TWO);
+                            WriteToLog(v, sr2.ReadToEnd(), LOGLEVEL_TWO);
                         }
                     }
                 }
@@ -769,7 +768,7 @@ namespace Seldara.LVDR
             catch (Exception ex)
             {
                 WriteToLog(v, "WARNING: Failed to upload changed vmx file", EventLogEntryType.Warning, 17, true);
-                WriteToLog(v, ex.ToString(), LogLevels.LOGLEVEL_THREE);
+                WriteToLog(v, ex.ToString(), LOGLEVEL_THREE);
                 return false;
             }
             finally
@@ -793,7 +792,7 @@ namespace Seldara.LVDR
             if (line == null || line.Length < 1)
                 return null;
 
-            WriteToLog(v, line, LogLevels.LOGLEVEL_THREE);
+            WriteToLog(v, line, LOGLEVEL_THREE);
 
             if (line.Contains("snapshot") && line.Contains("disk") && line.Contains("fileName"))
             {

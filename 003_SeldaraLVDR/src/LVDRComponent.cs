@@ -278,6 +278,42 @@ namespace Seldara.LVDR {
       return BackupDir35() + (TargetLocationVMfolderGroup ? BACKUP_FILE_PREFIX + v.Name + "_" + _backupGroup + "/" : "") + BACKUP_FILE_PREFIX + v.Name + "_" + timestamp + "/";
     }
 
+    /// <summary>"[ds1] a/b" gives "/vmfs/volumes/ds1/a/b", the path on the ESX shell; other paths stay as they are.</summary>
+    public string ConvertWebServicePathToLinux(string path) {
+      string ds = FindDatastoreName(path);
+      return ds == null ? path : VMFS_VOLUMES_DIR + ds + "/" + path.Substring(path.IndexOf(']') + 1).TrimStart();
+    }
+
+    /// <summary>BackupDir35() on the ESX shell: "/vmfs/volumes/ds/...".</summary>
+    public string BackupDirAgent() {
+      return ConvertWebServicePathToLinux(BackupDir35());
+    }
+
+    public string BackupDirAgent(VirtualMachine v, string timestamp) {
+      return ConvertWebServicePathToLinux(BackupDir35(v, timestamp));
+    }
+
+    public static double ConvertKbToGB(long kb) {
+      return Math.Round(kb / 1048576.0, 1);
+    }
+
+    public static double ConvertKbToMB(long kb) {
+      return Math.Round(kb / 1024.0, 1);
+    }
+
+    /// <summary>The datacenter of an ESX host's own session ("ha-datacenter").</summary>
+    public static ManagedObjectReference GetDefaultDatacenter() {
+      return Datacenter.GetMOref("ha-datacenter");
+    }
+
+    /// <summary>The next address: 10.0.0.255 gives 10.0.1.0.</summary>
+    public static IPAddress IncrementIP(IPAddress ip) {
+      byte[] b = ip.GetAddressBytes();
+      for (int i = b.Length - 1; i >= 0 && ++b[i] == 0; i--) {
+      }
+      return new IPAddress(b);
+    }
+
     /// <summary>The datacenter above the VM's folder (or, in a vApp, its resource pool).</summary>
     public Datacenter FindDatacenter(VirtualMachine v) {
       ManagedObjectReference mor = v.Parent ?? v.ResourcePool;

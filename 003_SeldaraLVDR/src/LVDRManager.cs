@@ -42,6 +42,11 @@ namespace Seldara.LVDR
 
         }
 
+        public static LVDRManager GetInstance(bool refreshData)
+        {
+            return GetInstance(refreshData, false);
+        }
+
         public static LVDRManager GetInstance(bool refreshData, bool allowCachedData)
         {
             lock (chan)
@@ -285,7 +290,7 @@ namespace Seldara.LVDR
                         }
                         if (reconfigVM_taskMor != null)
                         {
-                            TaskInfoState[] info = bak.WaitForValuesVC(vm, reconfigVM_taskMor);
+                            object[] info = bak.WaitForValuesVC(vm, reconfigVM_taskMor);
                             if (info[0].Equals(TaskInfoState.success))
                             {
                                 vm.Config.extraConfig = newExtraConfig.ToArray();

@@ -5,12 +5,7 @@ namespace Seldara.LVDR {
 	using System.Data;
 	using System.IO;
 	using System.Windows.Forms;
-	using Seldara.LVDR.LVHP;
 	using Seldara.LVDR.DB;
-	using Seldara.Utilities;
-	using Seldara.Remoting.WebService.Presentation;
-	using Seldara.Remoting.WebService.Presentation.UserManager;
-	using Seldara.Remoting.WebService.Presentation.VirtualBackupIntegration;
 
     /// <summary>
     /// One shared instance is built on first use from the settings store; later changes go through
@@ -60,7 +55,7 @@ namespace Seldara.LVDR {
                     } else if (row.name == "ClientPassword") {
                         // The store holds the encrypted form; the field keeps plain text, and the
                         // Password setter encrypts again before writing.
-                        instance.clientPassword = Seldara.LVDR.LVHP.LVDRComponent.Decrypt(row.value, false);
+                        instance.clientPassword = Seldara.LVDR.LVDRComponent.Decrypt(row.value, false);
                     }
                 }
 
@@ -187,11 +182,11 @@ namespace Seldara.LVDR {
                 if (row_text == null) {
                     row_text = DSvdrmgr.DbData.DataSet.Settings.NewSettingsRow();
                     row_text.name = "ClientPassword";
-                    row_text.value = Seldara.LVDR.LVHP.LVDRComponent.Encrypt(value, false);
+                    row_text.value = Seldara.LVDR.LVDRComponent.Encrypt(value, false);
                     DSvdrmgr.DbData.DataSet.Settings.Rows.Add(row_text);
                     DSvdrmgr.DbData.UpdateSettings();
                 } else {
-                    string curpassword = Seldara.LVDR.LVHP.LVDRComponent.Encrypt(value, false);
+                    string curpassword = Seldara.LVDR.LVDRComponent.Encrypt(value, false);
                     if (!row_text.value.Equals(curpassword)) {
                         row_text.value = curpassword;
                         DSvdrmgr.DbData.UpdateSettings();
