@@ -953,18 +953,21 @@ namespace Seldara.LVDR
         #endregion
 
         #region settings of the backup group
-        bool GroupFlag(string name, bool unset) {
-          bool b;
-          return bool.TryParse(GroupParameter(name), out b) ? b : unset;
+        bool GroupFlag(string name, bool unset)
+        {
+            bool b;
+            return bool.TryParse(GroupParameter(name), out b) ? b : unset;
         }
 
-        int GroupNumber(string name, int unset) {
-          int i;
-          return int.TryParse(GroupParameter(name), out i) ? i : unset;
+        int GroupNumber(string name, int unset)
+        {
+            int i;
+            return int.TryParse(GroupParameter(name), out i) ? i : unset;
         }
 
-        LVDR_DataSet.HostsRow VcHostRow {
-          get { return dp.DataSet.Hosts.FindByCredentialsID(dp.DataSet.BackupGroups.FindByName(_backupGroup).VcHost); }
+        LVDR_DataSet.HostsRow VcHostRow
+        {
+            get { return dp.DataSet.Hosts.FindByCredentialsID(dp.DataSet.BackupGroups.FindByName(_backupGroup).VcHost); }
         }
 
         public DataTable BackupGroups { get { return dp.DataSet.BackupGroups; } }
@@ -978,18 +981,24 @@ namespace Seldara.LVDR
         public bool FirstDiskSpecified { get { return bFirstDiskOnly; } }
 
         /// <summary>The licensee named in the report; null when no licence is known.</summary>
-        public string Company {
-          get {
-            try {
-              return License.GetPurchasedLicense().GetCompany();
-            } catch {
-              return null;
+        public string Company
+        {
+            get
+            {
+                try
+                {
+                    return License.GetPurchasedLicense().GetCompany();
+                }
+                catch
+                {
+                    return null;
+                }
             }
-          }
         }
 
-        public bool HasSmartElements {
-          get { return dp.DataSet.SmartElements.Select("backupgroup='" + EscapeFilterValue(_backupGroup) + "'").Length > 0; }
+        public bool HasSmartElements
+        {
+            get { return dp.DataSet.SmartElements.Select("backupgroup='" + EscapeFilterValue(_backupGroup) + "'").Length > 0; }
         }
 
         /// <summary>"[ds] folder" for the snapshots of the group's VMs; null: each VM's own folder.</summary>
@@ -1004,16 +1013,21 @@ namespace Seldara.LVDR
         public string RegisterHostNames { get { return String.Join(", ", htRegisterHostCount.ConvertAll(h => h.Name)); } }
 
         /// <summary>The newest proxy iso (lvdrepx*.iso) of the install folder; null when there is none.</summary>
-        public string LatestProxyIsoFileName {
-          get {
-            try {
-              List<string> isos = new List<string>(Directory.GetFiles(Props.GetAppSettings("InstallDir"), "lvdrepx*.iso")).ConvertAll(Path.GetFileName);
-              isos.Sort(StringComparer.Ordinal);
-              return isos.Count > 0 ? isos[isos.Count - 1] : null;
-            } catch {
-              return null;
+        public string LatestProxyIsoFileName
+        {
+            get
+            {
+                try
+                {
+                    List<string> isos = new List<string>(Directory.GetFiles(Props.GetAppSettings("InstallDir"), "lvdrepx*.iso")).ConvertAll(Path.GetFileName);
+                    isos.Sort(StringComparer.Ordinal);
+                    return isos.Count > 0 ? isos[isos.Count - 1] : null;
+                }
+                catch
+                {
+                    return null;
+                }
             }
-          }
         }
 
         public bool AllowBackupOfVMsHavingSnapshot { get { return GroupFlag(DataProvider.PARAMETERNAME_ALLOWSNAPSHOTS, false); } }
@@ -1035,12 +1049,14 @@ namespace Seldara.LVDR
         public int ThroughputGBmin { get { return Math.Max(1, GroupNumber(DataProvider.PARAMETERNAME_THROUGHPUTGB, 1)); } }
 
         /// <summary>The group backs up VM memory, and the VM (when given) is in a state that has memory to back up.</summary>
-        public bool AllowBackupOfVMmemory(VirtualMachine v) {
-          return GroupFlag(DataProvider.PARAMETERNAME_BACKUPMEMORY, false) && (v == null || !v.SkipMemoryBackup);
+        public bool AllowBackupOfVMmemory(VirtualMachine v)
+        {
+            return GroupFlag(DataProvider.PARAMETERNAME_BACKUPMEMORY, false) && (v == null || !v.SkipMemoryBackup);
         }
 
-        protected void SetCountOfWebServiceRetries() {
-          countOfRetries = GroupNumber(DataProvider.PARAMETERNAME_WEBSERVICERETRIES, 3);
+        protected void SetCountOfWebServiceRetries()
+        {
+            countOfRetries = GroupNumber(DataProvider.PARAMETERNAME_WEBSERVICERETRIES, 3);
         }
 
         /// <summary>
@@ -1048,15 +1064,17 @@ namespace Seldara.LVDR
         /// is keyed by its address, the Name), else, for the clone of a VM, the VM's count (VMGenerations),
         /// else the group's Generations setting; at least 1.
         /// </summary>
-        protected int getGenerations(VirtualMachine v) {
-          string id = v.Value != null && v.Value.StartsWith(VirtualMachine.PhysicalMachineIdent) ? v.Name : v.Value;
-          DataRow[] items = dp.DataSet.BackupItems.Select("ID='" + EscapeFilterValue(id) + "' AND backupGroup='" + EscapeFilterValue(_backupGroup) + "' AND maxGen IS NOT NULL");
-          return Math.Max(1, items.Length > 0 ? (int)items[0]["maxGen"] : VMGenerations > 0 ? VMGenerations : GroupNumber(DataProvider.PARAMETERNAME_GENERATIONS, 1));
+        protected int getGenerations(VirtualMachine v)
+        {
+            string id = v.Value != null && v.Value.StartsWith(VirtualMachine.PhysicalMachineIdent) ? v.Name : v.Value;
+            DataRow[] items = dp.DataSet.BackupItems.Select("ID='" + EscapeFilterValue(id) + "' AND backupGroup='" + EscapeFilterValue(_backupGroup) + "' AND maxGen IS NOT NULL");
+            return Math.Max(1, items.Length > 0 ? (int)items[0]["maxGen"] : VMGenerations > 0 ? VMGenerations : GroupNumber(DataProvider.PARAMETERNAME_GENERATIONS, 1));
         }
 
         /// <summary>How many backup VMs of the VM stay registered in vCenter (GenerationsRegister, 1 unset).</summary>
-        protected int getRegisterGenerationCount(VirtualMachine v) {
-          return GroupNumber(DataProvider.PARAMETERNAME_GENERATIONSREGISTER, 1);
+        protected int getRegisterGenerationCount(VirtualMachine v)
+        {
+            return GroupNumber(DataProvider.PARAMETERNAME_GENERATIONSREGISTER, 1);
         }
         #endregion
 
@@ -1067,36 +1085,45 @@ namespace Seldara.LVDR
         /// (listed in VirtualMachinesInBackupGroupBySmartElement, backup VMs left out). Disabled VMs stay in
         /// (RunBackup reports them). Each VM's datacenter goes to the map.
         /// </summary>
-        public void FetchVMsToBackup(string backupGroup, bool log) {
-          backupGroup = backupGroup ?? _backupGroup;
-          VMsInBackupGroup = new List<VirtualMachine>();
-          _virtualMachinesInBackupGroupBySmartElement = new ArrayList();
-          foreach (LVDR_DataSet.BackupItemsRow r in dp.DataSet.BackupItems.Select("backupGroup='" + EscapeFilterValue(backupGroup) + "'")) {
-            VirtualMachine v = vmList.Find(m => m.Value == r.ID);
-            if (v != null && !VMsInBackupGroup.Contains(v)) {
-              VMsInBackupGroup.Add(v);
-              AddVmDatacenter(v, datacenterList.Find(d => String.Equals(d.Name, r.datacenter, StringComparison.OrdinalIgnoreCase)));
+        public void FetchVMsToBackup(string backupGroup, bool log)
+        {
+            backupGroup = backupGroup ?? _backupGroup;
+            VMsInBackupGroup = new List<VirtualMachine>();
+            _virtualMachinesInBackupGroupBySmartElement = new ArrayList();
+            foreach (LVDR_DataSet.BackupItemsRow r in dp.DataSet.BackupItems.Select("backupGroup='" + EscapeFilterValue(backupGroup) + "'"))
+            {
+                VirtualMachine v = vmList.Find(m => m.Value == r.ID);
+                if (v != null && !VMsInBackupGroup.Contains(v))
+                {
+                    VMsInBackupGroup.Add(v);
+                    AddVmDatacenter(v, datacenterList.Find(d => String.Equals(d.Name, r.datacenter, StringComparison.OrdinalIgnoreCase)));
+                }
             }
-          }
-          DataRow[] smart = dp.DataSet.SmartElements.Select("backupgroup='" + EscapeFilterValue(backupGroup) + "'");
-          foreach (VirtualMachine v in vmList) {
-            if (!VMsInBackupGroup.Contains(v) && !IsLVDRBackupVmName(v) && MatchSmartCriteria(backupGroup, v, smart)) {
-              VMsInBackupGroup.Add(v);
-              _virtualMachinesInBackupGroupBySmartElement.Add(v.Value);
-              AddVmDatacenter(v, datacenterList.Find(d => IsBelow(d.Id, v.Parent, true)));
+            DataRow[] smart = dp.DataSet.SmartElements.Select("backupgroup='" + EscapeFilterValue(backupGroup) + "'");
+            foreach (VirtualMachine v in vmList)
+            {
+                if (!VMsInBackupGroup.Contains(v) && !IsLVDRBackupVmName(v) && MatchSmartCriteria(backupGroup, v, smart))
+                {
+                    VMsInBackupGroup.Add(v);
+                    _virtualMachinesInBackupGroupBySmartElement.Add(v.Value);
+                    AddVmDatacenter(v, datacenterList.Find(d => IsBelow(d.Id, v.Parent, true)));
+                }
             }
-          }
-          if (log) {
-            foreach (VirtualMachine v in VMsInBackupGroup) {
-              WriteToLog(null, "\t" + v.Name + (_virtualMachinesInBackupGroupBySmartElement.Contains(v.Value) ? " (smart element)" : ""), LOGLEVEL_TWO);
+            if (log)
+            {
+                foreach (VirtualMachine v in VMsInBackupGroup)
+                {
+                    WriteToLog(null, "\t" + v.Name + (_virtualMachinesInBackupGroupBySmartElement.Contains(v.Value) ? " (smart element)" : ""), LOGLEVEL_TWO);
+                }
             }
-          }
         }
 
-        void AddVmDatacenter(VirtualMachine v, Datacenter d) {
-          if (d != null) {
-            currentDatacenterMap[v] = d;
-          }
+        void AddVmDatacenter(VirtualMachine v, Datacenter d)
+        {
+            if (d != null)
+            {
+                currentDatacenterMap[v] = d;
+            }
         }
 
         /// <summary>
@@ -1104,152 +1131,182 @@ namespace Seldara.LVDR
         /// the VM itself, its host, cluster, datacenter, vApp, resource pool, VM or host folder (also deeper
         /// down), a datastore of its files, or a display-name pattern (* and ?, case ignored).
         /// </summary>
-        public bool MatchSmartCriteria(string backupGroup, VirtualMachine v, DataRow[] elements) {
-          foreach (DataRow r in elements) {
-            string key = r["referenceKey"].ToString();
-            bool match = r["type"].ToString() switch {
-              DataProvider.VM or DataProvider.TEMPLATE => v.Value == key,
-              DataProvider.HOST => v.Runtime != null && v.Runtime.host.Value == key,
-              DataProvider.CLUSTER => IsInCluster(key, v),
-              DataProvider.DATACENTER or DataProvider.VMFOLDER => IsInVmFolder(key, v, true),
-              DataProvider.HOSTFOLDER => IsInHostFolder(key, v, true),
-              DataProvider.RESOURCEPOOL => IsInResourcePool(key, v, true),
-              DataProvider.VAPP => IsInVapp(vAppList.Find(a => a.Id == key), v),
-              DataProvider.DATASTORE => v.Config != null && v.Config.datastoreUrl != null && Array.Exists(v.Config.datastoreUrl, u => DatastoreList.Exists(d => d.Id == key && d.Name == u.name)),
-              DataProvider.DISPLAYNAMEMATCH => Regex.IsMatch(v.Name, "^" + Regex.Escape(key).Replace(@"\*", ".*").Replace(@"\?", ".") + "$", RegexOptions.IgnoreCase),
-              _ => false
-            };
-            if (match) {
-              return true;
+        public bool MatchSmartCriteria(string backupGroup, VirtualMachine v, DataRow[] elements)
+        {
+            foreach (DataRow r in elements)
+            {
+                string key = r["referenceKey"].ToString();
+                bool match = r["type"].ToString() switch
+            {
+                DataProvider.VM or DataProvider.TEMPLATE => v.Value == key,
+                DataProvider.HOST => v.Runtime != null && v.Runtime.host.Value == key,
+                DataProvider.CLUSTER => IsInCluster(key, v),
+                    DataProvider.DATACENTER or DataProvider.VMFOLDER => IsInVmFolder(key, v, true),
+                    DataProvider.HOSTFOLDER => IsInHostFolder(key, v, true),
+                    DataProvider.RESOURCEPOOL => IsInResourcePool(key, v, true),
+                    DataProvider.VAPP => IsInVapp(vAppList.Find(a => a.Id == key), v),
+                    DataProvider.DATASTORE => v.Config != null && v.Config.datastoreUrl != null && Array.Exists(v.Config.datastoreUrl, u => DatastoreList.Exists(d => d.Id == key && d.Name == u.name)),
+                    DataProvider.DISPLAYNAMEMATCH => Regex.IsMatch(v.Name, "^" + Regex.Escape(key).Replace(@"\*", ".*").Replace(@"\?", ".") + "$", RegexOptions.IgnoreCase),
+                    _ => false
+                };
+                if (match)
+                {
+                    return true;
+                }
             }
-          }
-          return false;
+            return false;
         }
 
         /// <summary>True when a disabled smart element of the group (a DisabledElements row with a type) takes in the VM.</summary>
-        public bool IsSmartDisabled(VirtualMachine v, string backupGroup) {
-          return MatchSmartCriteria(backupGroup, v, dp.DataSet.DisabledElements.Select("BackupGroup='" + EscapeFilterValue(backupGroup) + "' AND Type<>''"));
+        public bool IsSmartDisabled(VirtualMachine v, string backupGroup)
+        {
+            return MatchSmartCriteria(backupGroup, v, dp.DataSet.DisabledElements.Select("BackupGroup='" + EscapeFilterValue(backupGroup) + "' AND Type<>''"));
         }
 
-        public bool IsSmartDisabled(VirtualMachine v) {
-          return IsSmartDisabled(v, _backupGroup);
+        public bool IsSmartDisabled(VirtualMachine v)
+        {
+            return IsSmartDisabled(v, _backupGroup);
         }
 
         /// <summary>The parent of a folder, resource pool, vApp, compute resource or datacenter of the inventory.</summary>
-        ManagedObjectReference ParentOf(string id) {
-          VmFolder f = folderListFull.Find(x => x.Id == id) ?? hostFolderList.Find(x => x.Id == id);
-          ResourcePool p = resourcePoolList.Find(x => x.Id == id);
-          VirtualApp a = vAppList.Find(x => x.Id == id);
-          ComputeResource c = computeResourceList.Find(x => x.Id == id);
-          Datacenter d = datacenterList.Find(x => x.Id == id);
-          return f != null ? f.Parent : p != null ? p.Parent : a != null ? a.Parent : c != null ? c.ParentHostFolder : d != null ? d.Parent : null;
+        ManagedObjectReference ParentOf(string id)
+        {
+            VmFolder f = folderListFull.Find(x => x.Id == id) ?? hostFolderList.Find(x => x.Id == id);
+            ResourcePool p = resourcePoolList.Find(x => x.Id == id);
+            VirtualApp a = vAppList.Find(x => x.Id == id);
+            ComputeResource c = computeResourceList.Find(x => x.Id == id);
+            Datacenter d = datacenterList.Find(x => x.Id == id);
+            return f != null ? f.Parent : p != null ? p.Parent : a != null ? a.Parent : c != null ? c.ParentHostFolder : d != null ? d.Parent : null;
         }
 
         /// <summary>True when mor is the object id or, when recursive, lies below it.</summary>
-        bool IsBelow(string id, ManagedObjectReference mor, bool recursive) {
-          for (; mor != null; mor = recursive ? ParentOf(mor.Value) : null) {
-            if (mor.Value == id) {
-              return true;
+        bool IsBelow(string id, ManagedObjectReference mor, bool recursive)
+        {
+            for (; mor != null; mor = recursive ? ParentOf(mor.Value) : null)
+            {
+                if (mor.Value == id)
+                {
+                    return true;
+                }
             }
-          }
-          return false;
+            return false;
         }
 
-        public bool IsInResourcePool(string poolId, VirtualMachine v, bool recursive) {
-          return IsBelow(poolId, v.ResourcePool, recursive);
+        public bool IsInResourcePool(string poolId, VirtualMachine v, bool recursive)
+        {
+            return IsBelow(poolId, v.ResourcePool, recursive);
         }
 
-        public bool IsInVmFolder(string folderId, VirtualMachine v, bool recursive) {
-          return IsBelow(folderId, v.Parent, recursive);
+        public bool IsInVmFolder(string folderId, VirtualMachine v, bool recursive)
+        {
+            return IsBelow(folderId, v.Parent, recursive);
         }
 
         /// <summary>The VM's host sits (with its compute resource) in the host folder.</summary>
-        public bool IsInHostFolder(string folderId, VirtualMachine v, bool recursive) {
-          HostSystem s = v.Runtime == null ? null : GetVmHost(v);
-          return s != null && IsBelow(folderId, ParentOf(s.Parent.Value), recursive);
+        public bool IsInHostFolder(string folderId, VirtualMachine v, bool recursive)
+        {
+            HostSystem s = v.Runtime == null ? null : GetVmHost(v);
+            return s != null && IsBelow(folderId, ParentOf(s.Parent.Value), recursive);
         }
 
-        public bool IsInCluster(string clusterId, VirtualMachine v) {
-          return v.Runtime != null && IsInCluster(clusterId, GetVmHost(v));
+        public bool IsInCluster(string clusterId, VirtualMachine v)
+        {
+            return v.Runtime != null && IsInCluster(clusterId, GetVmHost(v));
         }
 
-        public bool IsInVapp(VirtualApp a, VirtualMachine v) {
-          return a != null && IsBelow(a.Id, v.ResourcePool, true);
+        public bool IsInVapp(VirtualApp a, VirtualMachine v)
+        {
+            return a != null && IsBelow(a.Id, v.ResourcePool, true);
         }
 
-        public bool IsInDatacenter(VmFolder f, Datacenter d) {
-          return f != null && d != null && IsBelow(d.Id, VmFolder.GetMOref(f.Id), true);
+        public bool IsInDatacenter(VmFolder f, Datacenter d)
+        {
+            return f != null && d != null && IsBelow(d.Id, VmFolder.GetMOref(f.Id), true);
         }
 
-        public bool IsInDatacenter(HostSystem s, Datacenter d) {
-          return s != null && d != null && IsBelow(d.Id, s.Parent, true);
+        public bool IsInDatacenter(HostSystem s, Datacenter d)
+        {
+            return s != null && d != null && IsBelow(d.Id, s.Parent, true);
         }
 
         /// <summary>A host of the datacenter mounts the datastore.</summary>
-        public bool IsInDatacenter(Datastore ds, Datacenter d) {
-          return ds.Hosts != null && Array.Exists(ds.Hosts, m => IsInDatacenter(hostList.Find(h => h.Id == m.key.Value), d));
+        public bool IsInDatacenter(Datastore ds, Datacenter d)
+        {
+            return ds.Hosts != null && Array.Exists(ds.Hosts, m => IsInDatacenter(hostList.Find(h => h.Id == m.key.Value), d));
         }
 
-        public bool HasAccess(HostSystem s, Datastore ds) {
-          return s != null && ds != null && ds.Hosts != null && Array.Exists(ds.Hosts, m => m.key.Value == s.Id);
+        public bool HasAccess(HostSystem s, Datastore ds)
+        {
+            return s != null && ds != null && ds.Hosts != null && Array.Exists(ds.Hosts, m => m.key.Value == s.Id);
         }
         #endregion
 
         #region paths and files
         /// <summary>"[ds] dir/vm.vmx" gives "vm.vmx".</summary>
-        public string FindFileName(string path) {
-          return path.Substring(Math.Max(path.LastIndexOf('/'), path.IndexOf(']')) + 1).Trim();
+        public string FindFileName(string path)
+        {
+            return path.Substring(Math.Max(path.LastIndexOf('/'), path.IndexOf(']')) + 1).Trim();
         }
 
         /// <summary>"[ds] dir/vm.vmx" gives "dir/vm.vmx", the path within the datastore.</summary>
-        public string FindFilePath(string path) {
-          return path.Substring(path.IndexOf(']') + 1).TrimStart();
+        public string FindFilePath(string path)
+        {
+            return path.Substring(path.IndexOf(']') + 1).TrimStart();
         }
 
         /// <summary>"[ds] dir/vm_1.vmdk" gives "vm_1".</summary>
-        public string FindFileBaseName(string path) {
-          string name = FindFileName(path);
-          return name.LastIndexOf('.') < 0 ? name : name.Substring(0, name.LastIndexOf('.'));
+        public string FindFileBaseName(string path)
+        {
+            string name = FindFileName(path);
+            return name.LastIndexOf('.') < 0 ? name : name.Substring(0, name.LastIndexOf('.'));
         }
 
-        protected string SourceDatastore(VirtualMachine v) {
-          return FindDatastoreName(v.Config.files.vmPathName);
+        protected string SourceDatastore(VirtualMachine v)
+        {
+            return FindDatastoreName(v.Config.files.vmPathName);
         }
 
         /// <summary>Escapes the characters the ESX shell would read; * and ? stay wildcards.</summary>
-        public string EscapeCharsSSH(string s) {
-          return Regex.Replace(s, @"([\s()&;|<>'""`$!#\\\[\]{}])", @"\$1");
+        public string EscapeCharsSSH(string s)
+        {
+            return Regex.Replace(s, @"([\s()&;|<>'""`$!#\\\[\]{}])", @"\$1");
         }
 
         /// <summary>Escapes each part of a datastore path for a /folder URL.</summary>
-        public string EscapeCharsUrl(string s) {
-          return String.Join("/", Array.ConvertAll(s.Split('/'), Uri.EscapeDataString));
+        public string EscapeCharsUrl(string s)
+        {
+            return String.Join("/", Array.ConvertAll(s.Split('/'), Uri.EscapeDataString));
         }
 
         /// <summary>Makes a name's wildcard characters (* ? [ ]) match any one character in a datastore search pattern.</summary>
-        public string EscapeCharsPattern(string s) {
-          return Regex.Replace(s, @"[*?\[\]]", "?");
+        public string EscapeCharsPattern(string s)
+        {
+            return Regex.Replace(s, @"[*?\[\]]", "?");
         }
 
         /// <summary>
         /// The source disk's path with the controller, bus and unit before its file name
         /// ("vm/disk.vmdk" on SCSI 0:1 gives "vm/scsi0_1_disk.vmdk"): the name FixVmxFileLine gives the copy.
         /// </summary>
-        protected string BuildTargetVmdkName(VirtualMachine v, string sourceFilePath, Disk disk) {
-          string bus = disk.Controller.IsIde ? "ide" : disk.Controller.IsSATA ? "sata" : "scsi";
-          return sourceFilePath.Insert(sourceFilePath.LastIndexOf('/') + 1, bus + disk.Controller.BusNumber + "_" + disk.UnitNumber + "_");
+        protected string BuildTargetVmdkName(VirtualMachine v, string sourceFilePath, Disk disk)
+        {
+            string bus = disk.Controller.IsIde ? "ide" : disk.Controller.IsSATA ? "sata" : "scsi";
+            return sourceFilePath.Insert(sourceFilePath.LastIndexOf('/') + 1, bus + disk.Controller.BusNumber + "_" + disk.UnitNumber + "_");
         }
 
-        protected long FreeDiskSpaceOnTargetKb(VirtualMachine v) {
-          return FreeDiskSpaceOnTargetKb(null, v, false);
+        protected long FreeDiskSpaceOnTargetKb(VirtualMachine v)
+        {
+            return FreeDiskSpaceOnTargetKb(null, v, false);
         }
 
-        protected long FreeDiskSpaceOnTargetKb(VirtualMachine v, bool snapshotLocation) {
-          return FreeDiskSpaceOnTargetKb(null, v, snapshotLocation);
+        protected long FreeDiskSpaceOnTargetKb(VirtualMachine v, bool snapshotLocation)
+        {
+            return FreeDiskSpaceOnTargetKb(null, v, snapshotLocation);
         }
 
-        protected long FreeDiskSpaceOnTargetKb(HostSystem s, VirtualMachine v) {
-          return FreeDiskSpaceOnTargetKb(s, v, false);
+        protected long FreeDiskSpaceOnTargetKb(HostSystem s, VirtualMachine v)
+        {
+            return FreeDiskSpaceOnTargetKb(s, v, false);
         }
 
         /// <summary>
@@ -1257,21 +1314,26 @@ namespace Seldara.LVDR
         /// with vmkfstools over SSH on a host not reached by the API only, else from the datastore's summary
         /// through vCenter; -1 when it cannot be read.
         /// </summary>
-        protected long FreeDiskSpaceOnTargetKb(HostSystem s, VirtualMachine v, bool snapshotLocation) {
-          string name = !snapshotLocation ? BackupDatastore : String.IsNullOrEmpty(CustomSnapshotDir) ? SourceDatastore(v) : FindDatastoreName(CustomSnapshotDir);
-          try {
-            if (s != null && !IsEsx35compatible(s)) {
-              string output = "", error = "";
-              GetSSH(v, s).SendCommand("vmkfstools -P " + EscapeCharsSSH(VMFS_VOLUMES_DIR + name), ref output, ref error);
-              return CalcFreeSpaceInKb(output);
+        protected long FreeDiskSpaceOnTargetKb(HostSystem s, VirtualMachine v, bool snapshotLocation)
+        {
+            string name = !snapshotLocation ? BackupDatastore : String.IsNullOrEmpty(CustomSnapshotDir) ? SourceDatastore(v) : FindDatastoreName(CustomSnapshotDir);
+            try
+            {
+                if (s != null && !IsEsx35compatible(s))
+                {
+                    string output = "", error = "";
+                    GetSSH(v, s).SendCommand("vmkfstools -P " + EscapeCharsSSH(VMFS_VOLUMES_DIR + name), ref output, ref error);
+                    return CalcFreeSpaceInKb(output);
+                }
+                ManagedObjectReference ds = Datastore.GetMOref(DatastoreList.Find(d => d.Name == name).Id);
+                GetVimVcenter(v).RefreshDatastore(ds);
+                return long.Parse(GetProperties(v, ds, new string[] { "summary.freeSpace" })[0].ToString()) / 1024;
             }
-            ManagedObjectReference ds = Datastore.GetMOref(DatastoreList.Find(d => d.Name == name).Id);
-            GetVimVcenter(v).RefreshDatastore(ds);
-            return long.Parse(GetProperties(v, ds, new string[] { "summary.freeSpace" })[0].ToString()) / 1024;
-          } catch (Exception e) {
-            WriteToLog(v, "WARNING: Failed to read the free space of " + name + ": " + e.Message, LOGLEVEL_THREE);
-            return -1;
-          }
+            catch (Exception e)
+            {
+                WriteToLog(v, "WARNING: Failed to read the free space of " + name + ": " + e.Message, LOGLEVEL_THREE);
+                return -1;
+            }
         }
         #endregion
 
@@ -1280,232 +1342,290 @@ namespace Seldara.LVDR
         /// Sets the vCenter custom field (an attribute of every VM, made when missing) of the VM. A fault of
         /// the vCenter reaches the caller.
         /// </summary>
-        public void SetCustomField(string field, string value, string vmValue) {
-          VimBinding vim = GetVimVcenter(null);
-          ManagedObjectReference cfm = vim.RetrieveServiceContent(ServiceInstance).customFieldsManager;
-          CustomFieldDef def = Array.Find(GetProperties(null, cfm, new string[] { "field" })[0] as CustomFieldDef[] ?? new CustomFieldDef[0], f => f.name == field)
-            ?? vim.AddCustomFieldDef(cfm, field, "VirtualMachine", null, null);
-          vim.SetField(cfm, VirtualMachine.GetMOref(vmValue), def.key, value);
+        public void SetCustomField(string field, string value, string vmValue)
+        {
+            VimBinding vim = GetVimVcenter(null);
+            ManagedObjectReference cfm = vim.RetrieveServiceContent(ServiceInstance).customFieldsManager;
+            CustomFieldDef def = Array.Find(GetProperties(null, cfm, new string[] { "field" })[0] as CustomFieldDef[] ?? new CustomFieldDef[0], f => f.name == field)
+                                 ?? vim.AddCustomFieldDef(cfm, field, "VirtualMachine", null, null);
+            vim.SetField(cfm, VirtualMachine.GetMOref(vmValue), def.key, value);
         }
 
         /// <summary>
         /// Commits (removes into the disks) the snapshots this program took of the VM since the given time;
         /// true when all went, and the VM then leaves htVMsSnapshotted.
         /// </summary>
-        protected bool CommitSnapshotsStep(VirtualMachine v, DateTime since) {
-          bool ok = true;
-          try {
-            List<VirtualMachineSnapshotTree> snapshots = new List<VirtualMachineSnapshotTree>();
-            void Collect(VirtualMachineSnapshotTree[] trees) {
-              foreach (VirtualMachineSnapshotTree t in trees ?? new VirtualMachineSnapshotTree[0]) {
-                Collect(t.childSnapshotList);
-                if (t.name.StartsWith(DataProvider.SNAPSHOT_NAME) && t.createTime >= since) {
-                  snapshots.Add(t);
+        protected bool CommitSnapshotsStep(VirtualMachine v, DateTime since)
+        {
+            bool ok = true;
+            try
+            {
+                List<VirtualMachineSnapshotTree> snapshots = new List<VirtualMachineSnapshotTree>();
+                void Collect(VirtualMachineSnapshotTree[] trees)
+                {
+                    foreach (VirtualMachineSnapshotTree t in trees ?? new VirtualMachineSnapshotTree[0])
+                    {
+                        Collect(t.childSnapshotList);
+                        if (t.name.StartsWith(DataProvider.SNAPSHOT_NAME) && t.createTime >= since)
+                        {
+                            snapshots.Add(t);
+                        }
+                    }
                 }
-              }
+                VirtualMachineSnapshotInfo info = GetProperties(v, VirtualMachine.GetMOref(v.Value), new string[] { "snapshot" })[0] as VirtualMachineSnapshotInfo;
+                Collect(info == null ? null : info.rootSnapshotList);
+                foreach (VirtualMachineSnapshotTree t in snapshots)
+                {
+                    WriteToLog(v, "Committing snapshot '" + t.name + "' (" + t.createTime + ")", LOGLEVEL_TWO);
+                    object[] result = WaitForValuesVC(v, GetVimVcenter(v).RemoveSnapshot_Task(t.snapshot, false, true, true));
+                    ok &= result != null && TaskInfoState.success.Equals(result[0]);
+                }
             }
-            VirtualMachineSnapshotInfo info = GetProperties(v, VirtualMachine.GetMOref(v.Value), new string[] { "snapshot" })[0] as VirtualMachineSnapshotInfo;
-            Collect(info == null ? null : info.rootSnapshotList);
-            foreach (VirtualMachineSnapshotTree t in snapshots) {
-              WriteToLog(v, "Committing snapshot '" + t.name + "' (" + t.createTime + ")", LOGLEVEL_TWO);
-              object[] result = WaitForValuesVC(v, GetVimVcenter(v).RemoveSnapshot_Task(t.snapshot, false, true, true));
-              ok &= result != null && TaskInfoState.success.Equals(result[0]);
+            catch (Exception e)
+            {
+                WriteToLog(v, "ERROR: Committing snapshots failed: " + e.Message, LOGLEVEL_TWO);
+                ok = false;
             }
-          } catch (Exception e) {
-            WriteToLog(v, "ERROR: Committing snapshots failed: " + e.Message, LOGLEVEL_TWO);
-            ok = false;
-          }
-          if (ok) {
-            htVMsSnapshotted.Remove(v.Value);
-          }
-          return ok;
+            if (ok)
+            {
+                htVMsSnapshotted.Remove(v.Value);
+            }
+            return ok;
         }
 
-        protected bool CommitAllSnapshots(VirtualMachine v) {
-          return CommitSnapshotsStep(v, DateTime.MinValue);
+        protected bool CommitAllSnapshots(VirtualMachine v)
+        {
+            return CommitSnapshotsStep(v, DateTime.MinValue);
         }
 
         /// <summary>Collects the finished export threads; unless once, waits until none runs.</summary>
-        protected void WaitForPendingBackupThreads(bool once) {
-          while (true) {
-            while (DetectFinishedExportThread()) {
+        protected void WaitForPendingBackupThreads(bool once)
+        {
+            while (true)
+            {
+                while (DetectFinishedExportThread())
+                {
+                }
+                if (once || exportThreads.Count == 0)
+                {
+                    return;
+                }
+                Thread.Sleep(TIMEOUT_VIX_GUESTINFO);
             }
-            if (once || exportThreads.Count == 0) {
-              return;
-            }
-            Thread.Sleep(TIMEOUT_VIX_GUESTINFO);
-          }
         }
 
         /// <summary>Logs the vCenter's recent tasks on the VM vm.</summary>
-        protected void PrintTasksForVM(VirtualMachine v, VirtualMachine vm) {
-          try {
-            foreach (ManagedObjectReference task in GetProperties(v, GetVimVcenter(v).RetrieveServiceContent(ServiceInstance).taskManager, new string[] { "recentTask" })[0] as ManagedObjectReference[] ?? new ManagedObjectReference[0]) {
-              TaskInfo info = (TaskInfo)GetProperties(v, task, new string[] { "info" })[0];
-              if (info.entity != null && info.entity.Value == vm.Value) {
-                WriteToLog(v, "Task on the VM: " + info.descriptionId + " (" + info.state + ")", LOGLEVEL_TWO);
-              }
+        protected void PrintTasksForVM(VirtualMachine v, VirtualMachine vm)
+        {
+            try
+            {
+                foreach (ManagedObjectReference task in GetProperties(v, GetVimVcenter(v).RetrieveServiceContent(ServiceInstance).taskManager, new string[] { "recentTask" })[0] as ManagedObjectReference[] ?? new ManagedObjectReference[0])
+                {
+                    TaskInfo info = (TaskInfo)GetProperties(v, task, new string[] { "info" })[0];
+                    if (info.entity != null && info.entity.Value == vm.Value)
+                    {
+                        WriteToLog(v, "Task on the VM: " + info.descriptionId + " (" + info.state + ")", LOGLEVEL_TWO);
+                    }
+                }
             }
-          } catch (Exception e) {
-            WriteToLog(v, "WARNING: Failed to list the VM's tasks: " + e.Message, LOGLEVEL_THREE);
-          }
+            catch (Exception e)
+            {
+                WriteToLog(v, "WARNING: Failed to list the VM's tasks: " + e.Message, LOGLEVEL_THREE);
+            }
         }
 
         /// <summary>Reports a disk left out of the backup (disabled or independent) and counts its size.</summary>
-        protected void LogDisabledDisk(VirtualMachine v, Disk disk, int number) {
-          WriteToLog(v, "Hard disk " + number + " (" + disk.Label + ") is not backed up (disabled or independent).", LOGLEVEL_TWO);
-          eLog.Add(v, 6, "\r\n\tHard Disk " + number + "\r\n\tLabel: " + disk.Label + "\r\n\tSize: " + ConvertKbToGB(disk.CapacityInKB) + " GB\r\n\tStatus: DISABLED\r\n");
-          lock (MsDisabledDisks) {
-            disabledBytesByDiskInKb += disk.CapacityInKB;
-            MsDisabledDisks[v.Value] = v;
-          }
+        protected void LogDisabledDisk(VirtualMachine v, Disk disk, int number)
+        {
+            WriteToLog(v, "Hard disk " + number + " (" + disk.Label + ") is not backed up (disabled or independent).", LOGLEVEL_TWO);
+            eLog.Add(v, 6, "\r\n\tHard Disk " + number + "\r\n\tLabel: " + disk.Label + "\r\n\tSize: " + ConvertKbToGB(disk.CapacityInKB) + " GB\r\n\tStatus: DISABLED\r\n");
+            lock (MsDisabledDisks)
+            {
+                disabledBytesByDiskInKb += disk.CapacityInKB;
+                MsDisabledDisks[v.Value] = v;
+            }
         }
 
         /// <summary>Reports the disks of an incremental backup with their changes; gives the changes' total in MB.</summary>
-        protected double LogDisks(VirtualMachine v, List<Disk> disks) {
-          double mb = 0;
-          for (int i = 0; i < disks.Count; i++) {
-            mb += disks[i].ChangesTransferredInKb / 1024.0;
-            eLog.Add(v, 6, "\r\n\tHard Disk " + (i + 1) + "\r\n\tLabel: " + disks[i].Label + "\r\n\tSize: " + ConvertKbToGB(disks[i].CapacityInKB) + " GB\r\n\tStart Time: " + disks[i].IncBStart
-              + "\r\n\tEnd Time: " + disks[i].IncBEnd + "\r\n\tChanges: " + Math.Round(disks[i].ChangesTransferredInKb / 1024.0, 1) + " MB\r\n");
-          }
-          WriteToLog(v, "Changes transferred: " + Math.Round(mb, 1) + " MB", LOGLEVEL_TWO);
-          return mb;
+        protected double LogDisks(VirtualMachine v, List<Disk> disks)
+        {
+            double mb = 0;
+            for (int i = 0; i < disks.Count; i++)
+            {
+                mb += disks[i].ChangesTransferredInKb / 1024.0;
+                eLog.Add(v, 6, "\r\n\tHard Disk " + (i + 1) + "\r\n\tLabel: " + disks[i].Label + "\r\n\tSize: " + ConvertKbToGB(disks[i].CapacityInKB) + " GB\r\n\tStart Time: " + disks[i].IncBStart
+                         + "\r\n\tEnd Time: " + disks[i].IncBEnd + "\r\n\tChanges: " + Math.Round(disks[i].ChangesTransferredInKb / 1024.0, 1) + " MB\r\n");
+            }
+            WriteToLog(v, "Changes transferred: " + Math.Round(mb, 1) + " MB", LOGLEVEL_TWO);
+            return mb;
         }
         #endregion
 
         #region proxies and vCenter objects
         /// <summary>The IP of a deployed export proxy on the host that no running export uses; null when there is none.</summary>
-        protected string ProxyAvailable(HostSystem s) {
-          foreach (VirtualMachine proxy in exportProxiesIncB) {
-            string ip = GetProxyIp(proxy);
-            if (proxy.Runtime.host.Value == s.Id && !String.IsNullOrEmpty(ip)
-                && !exportThreads.Exists(t => ((VirtualMachine)((List<object>)((List<object>)t)[0])[0]).ProxyIp == ip)) {
-              return ip;
+        protected string ProxyAvailable(HostSystem s)
+        {
+            foreach (VirtualMachine proxy in exportProxiesIncB)
+            {
+                string ip = GetProxyIp(proxy);
+                if (proxy.Runtime.host.Value == s.Id && !String.IsNullOrEmpty(ip)
+                        && !exportThreads.Exists(t => ((VirtualMachine)((List<object>)((List<object>)t)[0])[0]).ProxyIp == ip))
+                {
+                    return ip;
+                }
             }
-          }
-          return null;
+            return null;
         }
 
         /// <summary>Powers off and deletes the run's export proxies and frees their IPs.</summary>
-        protected void DestroyProxies() {
-          foreach (VirtualMachine proxy in exportProxiesIncB) {
-            string ip = GetProxyIp(proxy);
-            if (DestroyProxyVMvCenter(GetVirtualMachine(proxy)) && ip != null && IPaddressesProxyGlobal != null) {
-              lock (IPaddressesProxyGlobal) {
-                IPaddressesProxyGlobal.Remove(ip);
-              }
+        protected void DestroyProxies()
+        {
+            foreach (VirtualMachine proxy in exportProxiesIncB)
+            {
+                string ip = GetProxyIp(proxy);
+                if (DestroyProxyVMvCenter(GetVirtualMachine(proxy)) && ip != null && IPaddressesProxyGlobal != null)
+                {
+                    lock (IPaddressesProxyGlobal)
+                    {
+                        IPaddressesProxyGlobal.Remove(ip);
+                    }
+                }
             }
-          }
-          exportProxiesIncB.Clear();
+            exportProxiesIncB.Clear();
         }
 
         /// <summary>Puts the install folder's newest proxy iso into the datastore's lvdrepx folder (HTTP PUT through vCenter).</summary>
-        protected bool UploadLatestProxyIso(Datacenter d, string datastoreName) {
-          string iso = LatestProxyIsoFileName;
-          if (iso == null) {
-            return false;
-          }
-          try {
-            VimBinding vim = GetVimVcenter(null);
-            HttpWebRequest request = (HttpWebRequest)WebRequest.Create(vim.Url.Substring(0, vim.Url.LastIndexOf("/")) + "/folder/lvdrepx/" + EscapeCharsUrl(iso)
-              + "?dcPath=" + Uri.EscapeDataString(d.Name) + "&dsName=" + Uri.EscapeDataString(datastoreName));
-            request.Method = "PUT";
-            request.CookieContainer = vim.CookieContainer;
-            using (Stream upload = request.GetRequestStream()) {
-              using (FileStream file = File.OpenRead(Props.GetAppSettings("InstallDir") + iso)) {
-                file.CopyTo(upload);
-              }
+        protected bool UploadLatestProxyIso(Datacenter d, string datastoreName)
+        {
+            string iso = LatestProxyIsoFileName;
+            if (iso == null)
+            {
+                return false;
             }
-            request.GetResponse().Close();
-            WriteToLog(null, "Uploaded proxy iso " + iso + " to " + datastoreName, LOGLEVEL_TWO);
-            return true;
-          } catch (Exception e) {
-            WriteToLog(null, "WARNING: Failed to upload proxy iso " + iso + " to " + datastoreName + ": " + e.Message, LOGLEVEL_TWO);
-            return false;
-          }
+            try
+            {
+                VimBinding vim = GetVimVcenter(null);
+                HttpWebRequest request = (HttpWebRequest)WebRequest.Create(vim.Url.Substring(0, vim.Url.LastIndexOf("/")) + "/folder/lvdrepx/" + EscapeCharsUrl(iso)
+                                         + "?dcPath=" + Uri.EscapeDataString(d.Name) + "&dsName=" + Uri.EscapeDataString(datastoreName));
+                request.Method = "PUT";
+                request.CookieContainer = vim.CookieContainer;
+                using (Stream upload = request.GetRequestStream())
+                {
+                    using (FileStream file = File.OpenRead(Props.GetAppSettings("InstallDir") + iso))
+                    {
+                        file.CopyTo(upload);
+                    }
+                }
+                request.GetResponse().Close();
+                WriteToLog(null, "Uploaded proxy iso " + iso + " to " + datastoreName, LOGLEVEL_TWO);
+                return true;
+            }
+            catch (Exception e)
+            {
+                WriteToLog(null, "WARNING: Failed to upload proxy iso " + iso + " to " + datastoreName + ": " + e.Message, LOGLEVEL_TWO);
+                return false;
+            }
         }
 
         /// <summary>Makes a resource pool below parent; null when that fails.</summary>
-        protected ManagedObjectReference CreateResourcePool(VirtualMachine v, ManagedObjectReference parent, string name) {
-          try {
-            ManagedObjectReference pool = GetVimVcenter(v).CreateResourcePool(parent, name, CreateResourceConfigSpec());
-            resourcePoolList.Add(new ResourcePool(pool.Value) { Name = name, Parent = parent });
-            WriteToLog(v, "Created resource pool '" + name + "'", LOGLEVEL_TWO);
-            return pool;
-          } catch (Exception e) {
-            WriteToLog(v, "WARNING: Failed to create resource pool '" + name + "': " + e.Message, LOGLEVEL_TWO);
-            return null;
-          }
+        protected ManagedObjectReference CreateResourcePool(VirtualMachine v, ManagedObjectReference parent, string name)
+        {
+            try
+            {
+                ManagedObjectReference pool = GetVimVcenter(v).CreateResourcePool(parent, name, CreateResourceConfigSpec());
+                resourcePoolList.Add(new ResourcePool(pool.Value) { Name = name, Parent = parent });
+                WriteToLog(v, "Created resource pool '" + name + "'", LOGLEVEL_TWO);
+                return pool;
+            }
+            catch (Exception e)
+            {
+                WriteToLog(v, "WARNING: Failed to create resource pool '" + name + "': " + e.Message, LOGLEVEL_TWO);
+                return null;
+            }
         }
 
         /// <summary>Makes a VM folder below parent; null when that fails.</summary>
-        protected ManagedObjectReference CreateVmFolder(VirtualMachine v, ManagedObjectReference parent, string name) {
-          try {
-            ManagedObjectReference folder = GetVimVcenter(v).CreateFolder(parent, name);
-            folderListFull.Add(new VmFolder(folder.Value) { Name = name, Parent = parent });
-            WriteToLog(v, "Created VM folder '" + name + "'", LOGLEVEL_TWO);
-            return folder;
-          } catch (Exception e) {
-            WriteToLog(v, "WARNING: Failed to create VM folder '" + name + "': " + e.Message, LOGLEVEL_TWO);
-            return null;
-          }
+        protected ManagedObjectReference CreateVmFolder(VirtualMachine v, ManagedObjectReference parent, string name)
+        {
+            try
+            {
+                ManagedObjectReference folder = GetVimVcenter(v).CreateFolder(parent, name);
+                folderListFull.Add(new VmFolder(folder.Value) { Name = name, Parent = parent });
+                WriteToLog(v, "Created VM folder '" + name + "'", LOGLEVEL_TWO);
+                return folder;
+            }
+            catch (Exception e)
+            {
+                WriteToLog(v, "WARNING: Failed to create VM folder '" + name + "': " + e.Message, LOGLEVEL_TWO);
+                return null;
+            }
         }
 
         /// <summary>
         /// Makes the vApp that holds the backups of a vApp's VMs ("Local DS-VDR_" + vApp + "_" + group) in the
         /// pool and folder, and sets it as the vApp's BackupVapp; null when that fails.
         /// </summary>
-        protected VirtualApp CreateVapp(VirtualMachine v, HostSystem s, string vAppName, ManagedObjectReference folder, ManagedObjectReference pool) {
-          string name = "Local DS-VDR_" + vAppName + "_" + _backupGroup;
-          try {
-            VirtualApp backupVapp = new VirtualApp(GetVimVcenter(v).CreateVApp(pool, name, CreateResourceConfigSpec(), new VAppConfigSpec(), folder).Value) { Name = name, Parent = pool };
-            vAppBackupList.Add(backupVapp);
-            vAppList.FindAll(a => a.Name == vAppName).ForEach(a => a.BackupVapp = backupVapp);
-            WriteToLog(v, "Created vApp '" + name + "' for the backups on " + s.Name, LOGLEVEL_TWO);
-            return backupVapp;
-          } catch (Exception e) {
-            WriteToLog(v, "WARNING: Failed to create vApp '" + name + "': " + e.Message, LOGLEVEL_TWO);
-            return null;
-          }
+        protected VirtualApp CreateVapp(VirtualMachine v, HostSystem s, string vAppName, ManagedObjectReference folder, ManagedObjectReference pool)
+        {
+            string name = "Local DS-VDR_" + vAppName + "_" + _backupGroup;
+            try
+            {
+                VirtualApp backupVapp = new VirtualApp(GetVimVcenter(v).CreateVApp(pool, name, CreateResourceConfigSpec(), new VAppConfigSpec(), folder).Value) { Name = name, Parent = pool };
+                vAppBackupList.Add(backupVapp);
+                vAppList.FindAll(a => a.Name == vAppName).ForEach(a => a.BackupVapp = backupVapp);
+                WriteToLog(v, "Created vApp '" + name + "' for the backups on " + s.Name, LOGLEVEL_TWO);
+                return backupVapp;
+            }
+            catch (Exception e)
+            {
+                WriteToLog(v, "WARNING: Failed to create vApp '" + name + "': " + e.Message, LOGLEVEL_TWO);
+                return null;
+            }
         }
         #endregion
 
         #region VCB proxies
         /// <summary>A drive ("X: size / free GB") a VCB proxy can export to: any but the letters kept for mounting.</summary>
-        public static bool IsValidVCBdrive(string disk) {
-          return disk != null && Regex.IsMatch(disk, "^[A-Za-z]:") && Array.IndexOf(driveLettersAvailable, disk.Substring(0, 2).ToUpper()) < 0;
+        public static bool IsValidVCBdrive(string disk)
+        {
+            return disk != null && Regex.IsMatch(disk, "^[A-Za-z]:") && Array.IndexOf(driveLettersAvailable, disk.Substring(0, 2).ToUpper()) < 0;
         }
 
         /// <summary>The VMware Consolidated Backup products installed on the proxy (read over WMI), each after "-- ".</summary>
-        public string FetchVCBexportVersion(string host, string user, string password) {
-          ManagementScope scope = new ManagementScope(@"\\" + host + @"\root\cimv2", new ConnectionOptions { Username = user, Password = password });
-          string versions = "";
-          foreach (ManagementObject product in new ManagementObjectSearcher(scope, new ObjectQuery("select Name, Version from Win32_Product where Name like '%Consolidated Backup%'")).Get()) {
-            versions += "-- " + product["Name"] + " " + product["Version"];
-          }
-          return versions;
+        public string FetchVCBexportVersion(string host, string user, string password)
+        {
+            ManagementScope scope = new ManagementScope(@"\\" + host + @"\root\cimv2", new ConnectionOptions { Username = user, Password = password });
+            string versions = "";
+            foreach (ManagementObject product in new ManagementObjectSearcher(scope, new ObjectQuery("select Name, Version from Win32_Product where Name like '%Consolidated Backup%'")).Get())
+            {
+                versions += "-- " + product["Name"] + " " + product["Version"];
+            }
+            return versions;
         }
 
         /// <summary>Runs a command of the Windows command line (cmd /c) and gives its output.</summary>
-        protected string RunWindowsCommandLineCommand(VirtualMachine v, string command, string arguments) {
-          ProcessStartInfo info = new ProcessStartInfo("cmd.exe", "/c " + command + " " + arguments) {
-            UseShellExecute = false, CreateNoWindow = true, RedirectStandardOutput = true, RedirectStandardError = true, StandardOutputEncoding = VCBconsoleTextEndcoding
-          };
-          using (Process p = Process.Start(info)) {
-            string output = p.StandardOutput.ReadToEnd() + p.StandardError.ReadToEnd();
-            p.WaitForExit();
-            WriteToLog(v, command + " " + arguments + ": exit code " + p.ExitCode, LOGLEVEL_THREE);
-            return output;
-          }
+        protected string RunWindowsCommandLineCommand(VirtualMachine v, string command, string arguments)
+        {
+            ProcessStartInfo info = new ProcessStartInfo("cmd.exe", "/c " + command + " " + arguments)
+            {
+                UseShellExecute = false, CreateNoWindow = true, RedirectStandardOutput = true, RedirectStandardError = true, StandardOutputEncoding = VCBconsoleTextEndcoding
+            };
+            using (Process p = Process.Start(info))
+            {
+                string output = p.StandardOutput.ReadToEnd() + p.StandardError.ReadToEnd();
+                p.WaitForExit();
+                WriteToLog(v, command + " " + arguments + ": exit code " + p.ExitCode, LOGLEVEL_THREE);
+                return output;
+            }
         }
         #endregion
     }
 
     /// <summary>The network settings of an export proxy, from its ProxyGroup row.</summary>
-    public class ProxyNetConfig {
-      public IPAddress Ip, NetMask, Gateway;
-      public string Network, Datastore;
+    public class ProxyNetConfig
+    {
+        public IPAddress Ip, NetMask, Gateway;
+        public string Network, Datastore;
     }
 
     /// <summary>Event ids of the Windows event log entries.</summary>
