@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Net;
 using System.Data;
-using System.Data.SqlClient;
+using SqlException = MySqlConnector.MySqlException;
 using System.Security.Cryptography;
 using System.Threading;
 using System.Diagnostics;
@@ -14,8 +14,6 @@ using System.Web.Services;
 using System.Windows.Forms;
 using Seldara.LVDR.DB;
 using Seldara.LVDR.DB.LVDR_DataSetTableAdapters;
-using VimApi;
-using Converter6_1Stub;
 
 namespace Seldara.LVDR
 {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using SqlException = MySqlConnector.MySqlException;
 
 namespace Seldara.LVDR.SocketInterface
 {
@@ -499,7 +500,7 @@ namespace Seldara.LVDR.SocketInterface
             {
                 tm = LVDRManager.GetInstance(true);
             }
-            catch (System.Data.SqlClient.SqlException e)
+            catch (SqlException e)
             {
                 errorMsg = "Failed to connect to database: " + e.Message;
                 funcRez = false;

@@ -10,11 +10,11 @@ namespace Seldara.LVDR.Backup
         /// </summary>
         static void Main()
         {
-            // Hosts VDRListenerService.
+            // Hosts VDRListenerService and LVDRSchedulerService (mono-service -n: picks one).
             ServiceBase[] ServicesToRun;
             ServicesToRun = new ServiceBase[] 
 			{ 
-				new VDRListenerService()
+				new VDRListenerService(), new LVDRSchedulerService()
 			};
             // Blocks until every listed service stops.
             ServiceBase.Run(ServicesToRun);
