@@ -83,7 +83,7 @@ namespace Seldara.LVDR
                 type = "Folder",
                 name = "traverseChild",
                 path = "childEntity",
-                skip = true
+                skip = false
             };
             spec8.selectSet = new SelectionSpec[] { new SelectionSpec(), spec6, spec4, spec5, spec7 };
             try

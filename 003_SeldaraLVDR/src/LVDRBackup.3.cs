@@ -774,8 +774,8 @@ namespace Seldara.LVDR
                             for (int i = 0; i < eLog.Log.Rows.Count; i++) {
                                 try {
                                     // Escaping is applied again on every row. This assumes
-                                    // escaping an already escaped path leaves it unchanged.
-                                    _fullLogPath = escapeFileChars(_fullLogPath);
+                                    // escaping an already escaped name leaves it unchanged.
+                                    _fullLogPath = logdir + escapeFileChars(masterLogFile);
                                     #region copy back all logfiles to one log
                                     using (StreamWriter sw = new StreamWriter(
                                         _fullLogPath + logfileExtension + attachExt, true)) {

@@ -69,7 +69,7 @@ namespace Seldara.LVDR
 		protected StringBuilder glob_errLogPMs;
 		protected StringBuilder glob_warLogVMs;
 		protected StringBuilder glob_warLogPMs;		
-		protected string glob_finalErrorMsg;
+		protected string glob_finalErrorMsg = "";
         private string glob_finalStateTxt;
         private string glob_errorGlobalDetails;
 		#endregion

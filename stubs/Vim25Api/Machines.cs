@@ -105,7 +105,8 @@ namespace Vim25Api {
       var opt = spec.searchCaseInsensitiveSpecified && !spec.searchCaseInsensitive ? RegexOptions.None : RegexOptions.IgnoreCase;
       var pats = (spec.matchPattern ?? new[] { "*" }).Select(x => "^" + Regex.Escape(x).Replace("\\*", ".*").Replace("\\?", ".") + "$").ToList();
       bool folders = spec.query != null && spec.query.All(q => q is FolderFileQuery), first = spec.sortFoldersFirstSpecified && spec.sortFoldersFirst;
-      var files = Directory.GetFileSystemEntries(dir).Where(e => (!folders || Directory.Exists(e)) && pats.Any(x => Regex.IsMatch(Path.GetFileName(e), x, opt)))
+      // like the host's datastore browser, it lists a disk by its descriptor only, not its extents (-flat, -delta, -ctk)
+      var files = Directory.GetFileSystemEntries(dir).Where(e => (!folders || Directory.Exists(e)) && !Regex.IsMatch(e, "-(flat|delta|ctk)\\.vmdk$") && pats.Any(x => Regex.IsMatch(Path.GetFileName(e), x, opt)))
         .OrderBy(e => first && !Directory.Exists(e)).ThenBy(e => e, StringComparer.Ordinal)
         .Select(e => new FileInfo { path = Path.GetFileName(e), fileSize = spec.details != null && spec.details.fileSize && File.Exists(e) ? new System.IO.FileInfo(e).Length : 0 }).ToArray();
       return new HostDatastoreBrowserSearchResults { file = files.Length > 0 ? files : null };
