@@ -3148,7 +3148,7 @@ namespace Seldara.LVDR {
                         if (row.ID == vm.Value) {
                             if (dp.DataSet.VmGroups.Select("vmname='" + vm.Value + "' AND groupid='" + row.backupGroup + "'").Length < 1) {
                                 dp.DataSet.VmGroups.Rows.Add(
-                                row.ID,
+                                row.backupGroup,
                                 vm.Value,
                                 vm.Config.uuid,
                                 GetDatastoreNames(vm),

@@ -1857,7 +1857,7 @@ namespace Seldara.LVDR.SocketInterface
             if (backupName != br.Name)
             {
                 string filterName = br.Name.Replace("'", "''");
-                foreach (System.Data.DataRow r in tm.DbData.DataSet.VmGroups.Select("groupid='" + filterName + "'"))
+                foreach (System.Data.DataRow r in ((LVDRBackup)tm.VC[vcAddress]).DbData.DataSet.VmGroups.Select("groupid='" + filterName + "'"))
                 {
                     ((Seldara.LVDR.DB.LVDR_DataSet.VmGroupsRow)r).GroupId = backupName;
                 }
@@ -2188,6 +2188,7 @@ namespace Seldara.LVDR.SocketInterface
 
                 ItemsInDSClient.Add(new backupItem(vm, br.Name, disk));
             }
+            funcRez = true;
         }
 
         private void EndSync()

@@ -81,6 +81,8 @@ namespace Vim25Api {
             new[] { new OptionValue { key = "guestinfo.ip", value = e.GetAttribute("ip") }, new OptionValue { key = "guestinfo.os", value = e.GetAttribute("os") } }));
           if (e.GetAttribute("power") == "poweredOn") Power(vm, true, null);
         }
+        foreach (XmlElement e in d.SelectNodes("vm[@folder]"))
+          Get(FindChild(VmFolder(), e.GetAttribute("name")))["parent"] = FindChild(VmFolder(), e.GetAttribute("folder")) ?? Child(VmFolder(), "Folder", e.GetAttribute("folder")).Ref;
       }
       FileServer.Start(Servers.Select(s => s.Address));
     }
