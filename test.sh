@@ -1,6 +1,7 @@
 #!/usr/bin/env bash
 # Builds everything in LVDR.sln and runs the xunit tests under Mono.
 set -eo pipefail
+[ -n "$DISPLAY" ] || exec xvfb-run -a "$0" "$@"  # BackupManager calls Application.DoEvents, which needs a display under Mono
 cd "$(dirname "$0")"
 dotnet build LVDR.sln -nologo -v q
 export MONO_IOMAP=all

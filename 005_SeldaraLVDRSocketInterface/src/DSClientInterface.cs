@@ -1545,13 +1545,13 @@ namespace Seldara.LVDR.SocketInterface
             }
 
             bool found = false;
-            if (tm.DbData.DataSet.PhysicalMachine.Rows.Count > 0)
+            if (tm.DbData.DataSet.Hosts.Select("isphysical=1").Length > 0)
             {
                 foreach (Seldara.LVDR.DB.LVDR_DataSet.HostsRow prow in tm.DbData.DataSet.Hosts.Select())
                 {
                     if (prow.Address == physHost)
                     {
-                        tm.DbData.DataSet.Hosts.Rows.Remove(prow);
+                        prow.Delete();
                         found = true;
                     }
                 }

@@ -215,7 +215,7 @@ namespace Seldara.LVDR.Backup
             LVDRManager vs = null;
 			try
 			{
-                vs = LVDRManager.GetInstance();
+                vs = LVDRManager.GetInstance(true);
 				if(vs == null)
 				{
 					try
