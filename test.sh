@@ -3,7 +3,6 @@
 set -eo pipefail
 [ -n "$DISPLAY" ] || exec xvfb-run -a "$0" "$@"  # BackupManager calls Application.DoEvents, which needs a display under Mono
 cd "$(dirname "$0")"
-[ -n "$DISPLAY" ] || exec xvfb-run -a "$0" "$@"  # Application.DoEvents (BackupManager) needs a display under Mono
 dotnet build LVDR.sln -nologo -v q
 export MONO_IOMAP=all
 runner="$(dotnet nuget locals global-packages -l | sed 's/^global-packages: //')xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
