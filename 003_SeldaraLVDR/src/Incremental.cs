@@ -258,16 +258,14 @@ namespace Seldara.LVDR
 
         /// <summary>
         /// Removes the oldest generation snapshots so that, with the current state, the VM's generation
-        /// count is kept: maxGen of its backup item, else the group's Generations (as LVDRBackup.getGenerations).
+        /// count is kept (ItemGenerations, as LVDRBackup.getGenerations but for a clone's count).
         /// </summary>
         public bool RotateGenerations()
         {
             try
             {
                 List<VirtualMachineSnapshotTree> gens = Chain().FindAll(s => s.name.StartsWith(GENERATION_PREFIX));
-                DataRow[] items = dp.DataSet.BackupItems.Select("ID='" + vm.Value.Replace("'", "''") + "' AND backupGroup='" + _backupGroup.Replace("'", "''") + "' AND maxGen IS NOT NULL");
-                int keep;
-                keep = Math.Max(1, items.Length > 0 ? (int)items[0]["maxGen"] : int.TryParse(GroupParameter(DataProvider.PARAMETERNAME_GENERATIONS), out keep) ? keep : 1) - 1;
+                int keep = ItemGenerations(vm.Value, 0) - 1;
                 for (int i = 0; i < gens.Count - keep; i++)
                 {
                     if (!TaskDone(GetVimVcenter(vm).RemoveSnapshot_Task(gens[i].snapshot, false, true, true), "remove generation " + gens[i].name)) return false;

@@ -1067,8 +1067,7 @@ namespace Seldara.LVDR
         protected int getGenerations(VirtualMachine v)
         {
             string id = v.Value != null && v.Value.StartsWith(VirtualMachine.PhysicalMachineIdent) ? v.Name : v.Value;
-            DataRow[] items = dp.DataSet.BackupItems.Select("ID='" + EscapeFilterValue(id) + "' AND backupGroup='" + EscapeFilterValue(_backupGroup) + "' AND maxGen IS NOT NULL");
-            return Math.Max(1, items.Length > 0 ? (int)items[0]["maxGen"] : VMGenerations > 0 ? VMGenerations : GroupNumber(DataProvider.PARAMETERNAME_GENERATIONS, 1));
+            return ItemGenerations(id, VMGenerations);
         }
 
         /// <summary>How many backup VMs of the VM stay registered in vCenter (GenerationsRegister, 1 unset).</summary>

@@ -305,6 +305,17 @@ namespace Seldara.LVDR
             }
         }
 
+        /// <summary>
+        /// Generations kept of the VM (id): maxGen of its backup item in this group, else vmGenerations when
+        /// set, else the group's Generations setting; at least 1.
+        /// </summary>
+        protected int ItemGenerations(string id, int vmGenerations)
+        {
+            System.Data.DataRow[] items = dp.DataSet.BackupItems.Select("ID='" + id.Replace("'", "''") + "' AND backupGroup='" + _backupGroup.Replace("'", "''") + "' AND maxGen IS NOT NULL");
+            int group;
+            return Math.Max(1, items.Length > 0 ? (int)items[0]["maxGen"] : vmGenerations > 0 ? vmGenerations : int.TryParse(GroupParameter(DataProvider.PARAMETERNAME_GENERATIONS), out group) ? group : 1);
+        }
+
         public string ExportMethod
         {
             get
