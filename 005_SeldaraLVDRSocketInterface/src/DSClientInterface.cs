@@ -2303,7 +2303,7 @@ namespace Seldara.LVDR.SocketInterface
             }
 
             SyncingDB = false;
-
+            funcRez = true;
         }
 
         #region Physical Machine Discovery Related

@@ -70,8 +70,8 @@ namespace LVDR.Tests {
       for (int i = 0; i < 2; i++) {
         Assert.Empty(Service.Send(dsclient_commands.StartSync));
         Assert.Empty(SyncSet(213, "synced"));
-        Assert.Equal("cannot find backup set with ID: 999", Service.Error(dsclient_commands.syncDBSetItem, 999, "DC1", Vm("web01"), "", 3, false));
         Assert.Empty(Service.Send(dsclient_commands.syncDBSetItem, 213, "DC1", Vm("web01"), "", 3, false));
+        Assert.Equal("cannot find backup set with ID: 999", Service.Error(dsclient_commands.syncDBSetItem, 999, "DC1", Vm("web01"), "", 3, false));
         Assert.Empty(Service.Send(dsclient_commands.EndSync, true));
         var data = new DataProvider().DataSet;
         Assert.Equal(new[] { "synced" }, data.BackupGroups.Select(g => g.Name));
