@@ -86,7 +86,8 @@ namespace Seldara.LVDR
 
         /// <summary>
         /// Reads the target's disks and snapshots and matches each source disk with the target disk
-        /// on the same controller slot; latestFile is the file the target disk now writes to.
+        /// on the same controller slot; latestFile is the file the target disk now writes to. The VM's
+        /// Timestamp becomes that of the target's container, which this run's success mark goes into.
         /// </summary>
         public bool InitTarget(VirtualMachine targetVm)
         {
@@ -95,6 +96,8 @@ namespace Seldara.LVDR
             {
                 target = GetVirtualMachine(targetVm);
                 container = target.Config.files.vmPathName.Substring(0, target.Config.files.vmPathName.LastIndexOf("/") + 1);
+                Match stamp = Regex.Match(container, timestampLocationPattern + "/$");
+                vm.Timestamp = stamp.Success ? stamp.Value.Substring(1, 11) : vm.Timestamp;
                 targetDisks = GetDiskNodes(target);
                 foreach (Disk d in disks)
                 {

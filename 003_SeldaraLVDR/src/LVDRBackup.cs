@@ -1082,7 +1082,8 @@ namespace Seldara.LVDR
         /// Fills VMsInBackupGroup with the VMs of the group (null: this one): those named by its backup items
         /// (whole VM or single disks, included or excluded "-disk") and those its smart elements take in
         /// (listed in VirtualMachinesInBackupGroupBySmartElement, backup VMs left out). Disabled VMs stay in
-        /// (RunBackup reports them). Each VM's datacenter goes to the map.
+        /// (RunBackup reports them). Each VM's datacenter goes to the map. For a run (log) each VM's
+        /// incremental base is looked up.
         /// </summary>
         public void FetchVMsToBackup(string backupGroup, bool log)
         {
@@ -1113,6 +1114,7 @@ namespace Seldara.LVDR
                 foreach (VirtualMachine v in VMsInBackupGroup)
                 {
                     WriteToLog(null, "\t" + v.Name + (_virtualMachinesInBackupGroupBySmartElement.Contains(v.Value) ? " (smart element)" : ""), LOGLEVEL_TWO);
+                    v.BaseVMincBmorValue = FindIncrementalBaseVM(v);
                 }
             }
         }
@@ -1461,9 +1463,16 @@ namespace Seldara.LVDR
         #endregion
 
         #region proxies and vCenter objects
-        /// <summary>The IP of a deployed export proxy on the host that no running export uses; null when there is none.</summary>
+        /// <summary>
+        /// The IP of a deployed export proxy on the host that no running export uses; null when there is none.
+        /// Without proxy deployment (no ProxyGroup rows) the host's own IP: its session carries the data.
+        /// </summary>
         protected string ProxyAvailable(HostSystem s)
         {
+            if (dp.DataSet.ProxyGroup.Rows.Count < 1)
+            {
+                return GetIp(s);
+            }
             foreach (VirtualMachine proxy in exportProxiesIncB)
             {
                 string ip = GetProxyIp(proxy);

@@ -39,7 +39,7 @@ namespace Vim25Api {
 
     static void WriteDisk(string p, long kb, string parent, byte[] data) {
       string f = LocalPath(p), ext = Path.GetFileNameWithoutExtension(f) + (parent == null ? "-flat.vmdk" : "-delta.vmdk");
-      File.WriteAllText(f, "# Disk DescriptorFile\nversion=1\nCID=" + (++n).ToString("x8") + "\nparentCID=ffffffff\ncreateType=\"" + (parent == null ? "vmfs" : "vmfsSparse") + "\"\n" +
+      File.WriteAllText(f, "# Disk DescriptorFile\nversion=1\nCID=" + Guid.NewGuid().ToString("N").Substring(0, 8) + "\nparentCID=ffffffff\ncreateType=\"" + (parent == null ? "vmfs" : "vmfsSparse") + "\"\n" +
         (parent == null ? "" : "parentFileNameHint=\"" + Rel(Dir(p), parent) + "\"\n") + "\n# Extent description\nRW " + kb * 2 + (parent == null ? " VMFS \"" : " VMFSSPARSE \"") + ext + "\"\n");
       data = data ?? (parent != null ? new byte[4096] : Enumerable.Range(0, (int)kb * 1024).Select(i => (byte)(i % 251)).ToArray());
       File.WriteAllBytes(Path.Combine(Path.GetDirectoryName(f), ext), data);
@@ -219,7 +219,7 @@ namespace Vim25Api {
     static void ChangeIds(VirtualMachineConfigInfo c) {
       foreach (var d in Disks(c)) {
         var b = d.backing as VirtualDiskFlatVer2BackingInfo;
-        if (b != null) b.changeId = c.changeTrackingEnabled ? (c.uuid ?? "").Replace("-", "").PadRight(8).Substring(0, 8) + " " + d.key + "/" + ++n : null;
+        if (b != null) b.changeId = c.changeTrackingEnabled ? (c.uuid ?? "").Replace("-", "").PadRight(8).Substring(0, 8) + " " + d.key + "/" + DateTime.UtcNow.Ticks : null;
       }
     }
 
@@ -238,7 +238,41 @@ namespace Vim25Api {
       if (pool.Type == "VirtualApp") vm["parentVApp"] = pool.Ref;
       vm["runtime"] = new VirtualMachineRuntimeInfo { connectionState = VirtualMachineConnectionState.connected, host = host.Ref, powerState = VirtualMachinePowerState.poweredOff };
       vm["network"] = Refs(All("Network").Where(x => c.hardware.device.Select(d => d.backing).OfType<VirtualDeviceDeviceBackingInfo>().Any(b => b.deviceName == (string)x["name"])));
+      ReadVmsd(vm);
       return vm;
+    }
+
+    // the snapshot tree that the .vmsd beside a registered VM's .vmx holds, as Save writes it (parents before children);
+    // their ids leave the VMs' ids as they are at every start
+    static void ReadVmsd(Mo vm) {
+      var c = Cfg(vm);
+      var f = LocalPath(Regex.Replace(c.files.vmPathName, @"\.vmx$", ".vmsd"));
+      if (!File.Exists(f)) return;
+      var kv = File.ReadAllLines(f).Select(l => Regex.Match(l, "^\\s*(\\S+)\\s*=\\s*\"(.*)\"")).Where(m => m.Success).ToDictionary(m => m.Groups[1].Value, m => m.Groups[2].Value);
+      Func<string, string> v = k => kv.ContainsKey(k) ? kv[k] : null;
+      var nodes = new Dictionary<string, VirtualMachineSnapshotTree>();
+      var info = new VirtualMachineSnapshotInfo();
+      for (int i = 0; v("snapshot" + i + ".uid") != null; i++) {
+        var p = "snapshot" + i + ".";
+        var s = Objs[vm.Id + "-snapshot-" + v(p + "uid")] = new Mo { Type = "VirtualMachineSnapshot", Id = vm.Id + "-snapshot-" + v(p + "uid") };
+        var sc = Clone(c);
+        foreach (var d in Disks(sc))
+          foreach (var k in kv.Keys.Where(k => k.StartsWith(p + "disk") && k.EndsWith(".node") && kv[k] == Node(sc, d)))
+            SetFile(d, Resolve(Dir(c.files.vmPathName), v(k.Replace(".node", ".fileName"))));
+        s["config"] = sc;
+        s["vm"] = vm.Ref;
+        s["_on"] = false;
+        s["_vmsn"] = Join(c.files.snapshotDirectory, v(p + "filename"));
+        var node = nodes[v(p + "uid")] = new VirtualMachineSnapshotTree { snapshot = s.Ref, vm = vm.Ref, name = v(p + "displayName"), description = v(p + "description"),
+          id = int.Parse(v(p + "uid")), createTime = File.GetLastWriteTime(LocalPath((string)s["_vmsn"])) };
+        var up = v(p + "parent") == null ? null : nodes[v(p + "parent")];
+        if (up != null) up.childSnapshotList = (up.childSnapshotList ?? new VirtualMachineSnapshotTree[0]).Concat(new[] { node }).ToArray();
+        else info.rootSnapshotList = (info.rootSnapshotList ?? new VirtualMachineSnapshotTree[0]).Concat(new[] { node }).ToArray();
+      }
+      if (nodes.Count == 0) return;
+      info.currentSnapshot = nodes.ContainsKey(v("snapshot.current") ?? "") ? nodes[v("snapshot.current")].snapshot : null;
+      vm["snapshot"] = info;
+      vm["_uid"] = int.Parse(v("snapshot.lastUID"));
     }
 
     internal static Mo CreateVm(Mo folder, VirtualMachineConfigSpec spec, Mo pool, Mo host) {

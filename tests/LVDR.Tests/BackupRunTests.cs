@@ -27,6 +27,8 @@ namespace LVDR.Tests {
       string[] ids = vms.Select(n => vc.VmList.Single(v => v.Name == n).Value).ToArray();
       try {
         NewSet(301, "run-set", "backup1", ids);
+        LVDRManager.GetInstance().DbData.ChangeValueOfMethodParameter("run-set", "export", DataProvider.PARAMETERNAME_SUPPRESSINCB, true);  // full runs, so the second rotates
+        LVDRManager.GetInstance().DbData.UpdateParameters();
         NewSet(302, "run-nods", "nods1", ids[0]);
         NewSet(303, "run-novm", "backup1", "vm-0");
         var status = new List<object[]>();
@@ -67,6 +69,37 @@ namespace LVDR.Tests {
         }
       } finally {
         CleanUp(new[] { 301, 302, 303 }, vms);
+      }
+    }
+
+    [Fact]
+    public void ASecondRunCopiesTheChangedBlocksIntoTheFirstRunsBackupVM() {
+      LVDRBackup vc = Vc();
+      try {
+        NewSet(501, "run-incr", "backup1", vc.VmList.Single(v => v.Name == "web01").Value);
+        var status = new List<object[]>();
+        Run(501, status);
+        string first = Assert.Single(Generations("web01"));
+        byte[] change = Encoding.ASCII.GetBytes("changed between the runs");
+        using (var disk = File.OpenWrite(Inventory.LocalPath("[datastore1] web01/web01-flat.vmdk"))) {
+          disk.Position = 200000;
+          disk.Write(change, 0, change.Length);
+        }
+        while (first.EndsWith(DateTime.Now.ToString("yyMMdd-HHmm"))) Thread.Sleep(1000);
+        Run(501, status);
+        Assert.Equal(new object[] { false, "" }, status.Last());
+        Assert.Equal(first, Assert.Single(Generations("web01")));
+        string log = Log("run-incr");
+        Assert.Contains("Copied changes of Hard disk 1 (64 KB) to [backup1] " + Path.GetFileName(first) + "/scsi0_0_web01-000001-delta.vmdk", log);
+        Assert.DoesNotContain("Running pivot backup now", log);
+        Assert.Contains("Status:\t\tSUCCESS", log);
+        VirtualMachine b = BackupVms(Vc()).Single(v => v.Name == "LVDR_web01");
+        var config = (VirtualMachineConfigInfo)vc.GetProperties(null, VirtualMachine.GetMOref(b.Value), new[] { "config" })[0];
+        string current = Inventory.LocalPath(((VirtualDeviceFileBackingInfo)config.hardware.device.OfType<VirtualDisk>().First().backing).fileName);
+        string extent = System.Text.RegularExpressions.Regex.Match(File.ReadAllText(current), "RW \\d+ \\S+ \"(.*)\"").Groups[1].Value;
+        Assert.Equal(change, File.ReadAllBytes(Path.Combine(first, extent)).Skip(200000).Take(change.Length));
+      } finally {
+        CleanUp(new[] { 501 }, new[] { "web01" });
       }
     }
 
