@@ -26,6 +26,9 @@ namespace LVDR.Tests {
         if (tm != null) tm.Disconnect();
         foreach (LVDR_DataSet.HostsRow r in rows) r.Delete();
         dp.UpdateHosts();
+        // GetInstance(true) disconnected the manager the service holds; a cancelled sync makes the service load it again.
+        Service.Send(Seldara.LVDR.SocketInterface.dsclient_commands.StartSync);
+        Service.Error(Seldara.LVDR.SocketInterface.dsclient_commands.EndSync, false);
       }
     }
 

@@ -9,12 +9,6 @@ namespace LVDR.Tests {
   public class SetAndSyncTests {
     const string Vc = "127.0.0.10";
 
-    // A test that calls LVDRManager.GetInstance(true) disconnects the manager the service holds; a cancelled sync reloads it.
-    public SetAndSyncTests() {
-      Service.Send(dsclient_commands.StartSync);
-      Service.Error(dsclient_commands.EndSync, false);
-    }
-
     static void CreateSet(int id, string name, string exportHost = "", string user = "", string pass = "") =>
       Service.Send(dsclient_commands.createBackupGroup, id, name, Vc, "administrator", "vcenter-pw", "backup1", exportHost, user, pass, false, false, 100);
 
