@@ -158,12 +158,18 @@ namespace Vim25Api {
 
     static void WriteVmx(VirtualMachineConfigInfo c) { File.WriteAllLines(LocalPath(c.files.vmPathName), VmxLines(c)); }
 
-    static VirtualMachineConfigInfo ReadVmx(string path) {
+    // the key = "value" lines of a .vmx or .vmsd
+    static Dictionary<string, string> ReadKeys(string path) {
       var kv = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
       foreach (var line in File.ReadAllLines(LocalPath(path))) {
         var m = Regex.Match(line, "^\\s*([^=#]+?)\\s*=\\s*\"(.*)\"\\s*$");
         if (m.Success) kv[m.Groups[1].Value] = m.Groups[2].Value.Replace("|0A", "\n").Replace("|22", "\"").Replace("|7C", "|");
       }
+      return kv;
+    }
+
+    static VirtualMachineConfigInfo ReadVmx(string path) {
+      var kv = ReadKeys(path);
       Func<string, string> v = k => kv.ContainsKey(k) ? kv[k] : null;
       var core = new HashSet<string>(".encoding config.version virtualHW.version displayName guestOS memsize numvcpus uuid.bios annotation ctkEnabled templateVM workingDir".Split(), StringComparer.OrdinalIgnoreCase);
       string dir = Dir(path);
@@ -246,9 +252,9 @@ namespace Vim25Api {
     // their ids leave the VMs' ids as they are at every start
     static void ReadVmsd(Mo vm) {
       var c = Cfg(vm);
-      var f = LocalPath(Regex.Replace(c.files.vmPathName, @"\.vmx$", ".vmsd"));
-      if (!File.Exists(f)) return;
-      var kv = File.ReadAllLines(f).Select(l => Regex.Match(l, "^\\s*(\\S+)\\s*=\\s*\"(.*)\"")).Where(m => m.Success).ToDictionary(m => m.Groups[1].Value, m => m.Groups[2].Value);
+      var f = Regex.Replace(c.files.vmPathName, @"\.vmx$", ".vmsd");
+      if (!File.Exists(LocalPath(f))) return;
+      var kv = ReadKeys(f);
       Func<string, string> v = k => kv.ContainsKey(k) ? kv[k] : null;
       var nodes = new Dictionary<string, VirtualMachineSnapshotTree>();
       var info = new VirtualMachineSnapshotInfo();
@@ -266,8 +272,7 @@ namespace Vim25Api {
         var node = nodes[v(p + "uid")] = new VirtualMachineSnapshotTree { snapshot = s.Ref, vm = vm.Ref, name = v(p + "displayName"), description = v(p + "description"),
           id = int.Parse(v(p + "uid")), createTime = File.GetLastWriteTime(LocalPath((string)s["_vmsn"])) };
         var up = v(p + "parent") == null ? null : nodes[v(p + "parent")];
-        if (up != null) up.childSnapshotList = (up.childSnapshotList ?? new VirtualMachineSnapshotTree[0]).Concat(new[] { node }).ToArray();
-        else info.rootSnapshotList = (info.rootSnapshotList ?? new VirtualMachineSnapshotTree[0]).Concat(new[] { node }).ToArray();
+        Attach(info, up, node);
       }
       if (nodes.Count == 0) return;
       info.currentSnapshot = nodes.ContainsKey(v("snapshot.current") ?? "") ? nodes[v("snapshot.current")].snapshot : null;
@@ -396,12 +401,17 @@ namespace Vim25Api {
       s["_vmsn"] = vmsn;
       var node = new VirtualMachineSnapshotTree { snapshot = s.Ref, vm = vm.Ref, name = name, description = description, id = (int)vm["_uid"], createTime = DateTime.Now };
       var cur = Nodes(vm).FirstOrDefault(t => Same(info.currentSnapshot, Get(t.snapshot)));
-      if (cur != null) cur.childSnapshotList = (cur.childSnapshotList ?? new VirtualMachineSnapshotTree[0]).Concat(new[] { node }).ToArray();
-      else info.rootSnapshotList = (info.rootSnapshotList ?? new VirtualMachineSnapshotTree[0]).Concat(new[] { node }).ToArray();
+      Attach(info, cur, node);
       info.currentSnapshot = s.Ref;
       vm["snapshot"] = info;
       Save(vm);
       return s.Ref;
+    }
+
+    // puts the node under its parent snapshot, or among the roots when there is none
+    static void Attach(VirtualMachineSnapshotInfo info, VirtualMachineSnapshotTree parent, VirtualMachineSnapshotTree node) {
+      if (parent != null) parent.childSnapshotList = (parent.childSnapshotList ?? new VirtualMachineSnapshotTree[0]).Concat(new[] { node }).ToArray();
+      else info.rootSnapshotList = (info.rootSnapshotList ?? new VirtualMachineSnapshotTree[0]).Concat(new[] { node }).ToArray();
     }
 
     internal static object RemoveSnapshot(Mo s, bool children) {
