@@ -953,18 +953,6 @@ namespace Seldara.LVDR
         #endregion
 
         #region settings of the backup group
-        bool GroupFlag(string name, bool unset)
-        {
-            bool b;
-            return bool.TryParse(GroupParameter(name), out b) ? b : unset;
-        }
-
-        int GroupNumber(string name, int unset)
-        {
-            int i;
-            return int.TryParse(GroupParameter(name), out i) ? i : unset;
-        }
-
         LVDR_DataSet.HostsRow VcHostRow
         {
             get { return dp.DataSet.Hosts.FindByCredentialsID(dp.DataSet.BackupGroups.FindByName(_backupGroup).VcHost); }

@@ -305,6 +305,20 @@ namespace Seldara.LVDR
             }
         }
 
+        /// <summary>The flag a parameter of the group holds; unset when it holds none.</summary>
+        protected bool GroupFlag(string name, bool unset)
+        {
+            bool b;
+            return bool.TryParse(GroupParameter(name), out b) ? b : unset;
+        }
+
+        /// <summary>The number a parameter of the group holds; unset when it holds none.</summary>
+        protected int GroupNumber(string name, int unset)
+        {
+            int i;
+            return int.TryParse(GroupParameter(name), out i) ? i : unset;
+        }
+
         /// <summary>
         /// Generations kept of the VM (id): maxGen of its backup item in this group, else vmGenerations when
         /// set, else the group's Generations setting; at least 1.
@@ -312,8 +326,7 @@ namespace Seldara.LVDR
         protected int ItemGenerations(string id, int vmGenerations)
         {
             System.Data.DataRow[] items = dp.DataSet.BackupItems.Select("ID='" + id.Replace("'", "''") + "' AND backupGroup='" + _backupGroup.Replace("'", "''") + "' AND maxGen IS NOT NULL");
-            int group;
-            return Math.Max(1, items.Length > 0 ? (int)items[0]["maxGen"] : vmGenerations > 0 ? vmGenerations : int.TryParse(GroupParameter(DataProvider.PARAMETERNAME_GENERATIONS), out group) ? group : 1);
+            return Math.Max(1, items.Length > 0 ? (int)items[0]["maxGen"] : vmGenerations > 0 ? vmGenerations : GroupNumber(DataProvider.PARAMETERNAME_GENERATIONS, 1));
         }
 
         public string ExportMethod
@@ -344,11 +357,7 @@ namespace Seldara.LVDR
         /// <summary>Each VM's backups sit in a folder of their own, BACKUP_FILE_PREFIX + VM + "_" + group.</summary>
         public bool TargetLocationVMfolderGroup
         {
-            get
-            {
-                bool on;
-                return bool.TryParse(GroupParameter(DataProvider.PARAMETERNAME_TARGETLOCATIONVMFOLDERGROUP), out on) && on;
-            }
+            get { return GroupFlag(DataProvider.PARAMETERNAME_TARGETLOCATIONVMFOLDERGROUP, false); }
         }
 
         /// <summary>The backups' root on the backup datastore: "[ds] " or "[ds] custom/target/".</summary>
