@@ -206,7 +206,8 @@ namespace LVDR.Tests {
 
     static string[] Generations(string vm) => Directory.GetDirectories(Inventory.LocalPath("[backup1] "), "Local DS-VDR_" + vm + "_*");
 
-    static LVDRBackup Vc() {
+    // a session of its own on the vCenter stand-in, with its inventory
+    internal static LVDRBackup Vc() {
       var b = new LVDRBackup(null);
       Assert.Equal(0, b.InitService("127.0.0.10", "administrator", LVDRComponent.Encrypt("vcenter-pw")));
       b.GetSingleInventory();

@@ -19,13 +19,6 @@ namespace LVDR.Tests {
     static object[] CreateSet(int id, string name, params object[] more) =>
       Service.Send(dsclient_commands.createBackupGroup, new object[] { id, name, @"DOMAIN\127.0.0.10", "administrator", "vcenter-pw", "backup1" }.Concat(more).ToArray());
 
-    static LVDRBackup Vc() {
-      var vc = new LVDRBackup(null);
-      Assert.Equal(0, vc.InitService("127.0.0.10", "administrator", LVDRComponent.Encrypt("vcenter-pw")));
-      vc.GetSingleInventory();
-      return vc;
-    }
-
     static object Call(object o, string method, params object[] args) =>
       o.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(o, args);
 
@@ -48,7 +41,7 @@ namespace LVDR.Tests {
         string dir = Directory.GetDirectories(Inventory.LocalPath("[backup1]"), "Local DS-VDR_" + Pm + "_*").Except(before).Single();
         string stamp = dir.Substring(dir.LastIndexOf('_') + 1);
         Assert.True(File.Exists(Path.Combine(dir, Pm + "_" + stamp + ".vmx")) && Directory.Exists(Path.Combine(dir, LVDRBackup.VDR_SUCC_DIR)));
-        LVDRBackup vc = Vc();
+        LVDRBackup vc = BackupRunTests.Vc();
         VimBinding vim = vc.GetVimVcenter(null);
         ManagedObjectReference vm = vim.FindByInventoryPath(vim.RetrieveServiceContent(LVDRComponent.ServiceInstance).searchIndex, "DC1/vm/Local DS-VDR Backup/" + Pm + "-" + stamp);
         Assert.Equal("[backup1] Local DS-VDR_" + Pm + "_" + stamp + "/" + Pm + "_" + stamp + ".vmx", vc.GetProperties(null, vm, new[] { "config.files.vmPathName" })[0]);
@@ -76,7 +69,7 @@ namespace LVDR.Tests {
         own = instance.GetValue(null);
         instance.SetValue(null, listener);
       };
-      LVDRBackup vc = Vc();
+      LVDRBackup vc = BackupRunTests.Vc();
       Func<string, string> field = name => {
         int key = ((CustomFieldDef[])vc.GetProperties(null, vc.GetVimVcenter(null).RetrieveServiceContent(LVDRComponent.ServiceInstance).customFieldsManager,
                                                       new[] { "field" })[0]).Single(f => f.name == LVDRManager.CUSTFIELDS_VDR_BACKUP_GROUP).key;
