@@ -592,7 +592,7 @@ namespace Seldara.LVDR
             {
                 // CustomSnapshotDir is in "[datastore] folder" form. Skipping past "] " gives the
                 // folder, and the result is /vmfs-style path + datastore + "/" + folder.
-                pathToSuccDir = "mkdir " + EscapeCharsSSH(VMFS_VOLUMES_DIR + LVDRComponent.FindDatastoreName(CustomSnapshotDir) + "/" + CustomSnapshotDir.Substring(CustomSnapshotDir.IndexOf("]") + 2));
+                pathToSuccDir = "mkdir -p " + EscapeCharsSSH(VMFS_VOLUMES_DIR + LVDRComponent.FindDatastoreName(CustomSnapshotDir) + "/" + CustomSnapshotDir.Substring(CustomSnapshotDir.IndexOf("]") + 2));
                 WriteToLog(v, "Trying to create snapshot Dir: '" + pathToSuccDir + "'", LOGLEVEL_TWO);
             }
 
