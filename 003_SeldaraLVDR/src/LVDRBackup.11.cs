@@ -255,6 +255,11 @@ namespace Seldara.LVDR
 					// call here.
 					if (ExportMethod == "import")		// error msgs alrdy include this
 						return;
+					if(dt == null)
+					{
+						WriteToLog(v, "No files detected in generation dir (null).", LOGLEVEL_TWO);
+						return;
+					}
 				}
 				// A .vswap file exists only while the VM is powered on, so its presence means the
 				// generation folder may belong to a running VM, and deletion stops before any file
@@ -516,9 +521,9 @@ namespace Seldara.LVDR
 				}
 				else
 				{
-					// The search task's fault message is logged and an empty table is returned,
-					// not null.
+					// The search task's fault message is logged and null is returned.
 					WriteToLog(v, " FetchFilesInDir failed. Negative result ('" + ((LocalizedMethodFault)retVal[1]).localizedMessage + "').", LOGLEVEL_TWO);
+					return null;
 				}
 			}
 			catch (Exception x)
@@ -638,7 +643,7 @@ namespace Seldara.LVDR
 						// In the .vmdk pass, flat extents and split extents are skipped.
 						// "disk-s001.vmdk" has its "-s" at Length-10, because "-s001.vmdk" is 10
 						// characters long. These files are handled in the "-s" pass instead.
-						if(fileType == ".vmdk" && (dr[DTA_COL_DIR].ToString().Contains("-flat") || (dr[DTA_COL_DIR].ToString().IndexOf("-s") == dr[DTA_COL_DIR].ToString().Length-10))) continue;
+						if(fileType == ".vmdk" && (dr[DTA_COL_DIR].ToString().Contains("-flat") || (dr[DTA_COL_DIR].ToString().LastIndexOf("-s") == dr[DTA_COL_DIR].ToString().Length-10))) continue;
 						
 						if(fileType == "-s")
 						{
