@@ -102,14 +102,15 @@ namespace Seldara.LVDR
                 {
                     // A count above zero means earlier backup generations exist but their VM
                     // cannot be found in vCenter. The chain cannot be trusted, so a full backup is
-                    // forced. With a count of zero, execution goes on to InitTarget with a null
-                    // target, and that path is left as it stands.
+                    // forced. With a count of zero there is no earlier backup, so a full backup
+                    // is started as well.
                     if (VMtoBackup.IncrementalBaseVMcount > 0)
                     {
                         WriteToLog(VMtoBackup, "WARNING: Consistency state of previous backup is unknown: Target VM not registered in vCenter (not valid " + VMtoBackup.IncrementalBaseVMcount + "). Starting new full backup.", LOGLEVEL_TWO);
                         eLog.Add(VMtoBackup, 5, "Consistency state of previous backup is unknown: Target VM not registered in vCenter (not valid " + VMtoBackup.IncrementalBaseVMcount + "). Starting new full backup.");
                         return false;
                     }
+                    return false;
                 }
                 else
                 {
