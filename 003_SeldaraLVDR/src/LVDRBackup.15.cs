@@ -145,8 +145,11 @@ namespace Seldara.LVDR
 			{
 				WriteToLog(null, "WARNING: Failed to update VM config", EventLogEntryType.Error, 177, wlKickoffLog: true);
 				// If refreshing the VM fails, this falls back to the original argument. After a
-				// clone that means the source VM, not the clone.
-				virtualMachine = args[0] as VirtualMachine;
+				// clone the clone reference is kept instead.
+				if (!useVCenterForTransfer)
+				{
+					virtualMachine = args[0] as VirtualMachine;
+				}
 			}
 			if (!currentDatacenterMap.ContainsKey(virtualMachine))
 			{
@@ -512,8 +515,8 @@ namespace Seldara.LVDR
 					{
 						// This custom-field write also serves as a vCenter session probe. A "not
 						// authenticated" SOAP fault triggers one reconnect; any other SOAP fault,
-						// or a failed reconnect, is rethrown. A WebException cancels the backup
-						// before the snapshot commit.
+						// or a failed reconnect, is rethrown. A WebException commits the snapshot
+						// and cancels the backup.
 						SetCustomField(CUST_FIELD_BACKUP_STATUS, "Committing snapshot (vCenter connection)", virtualMachine.Value);
 					}
 					catch (System.Web.Services.Protocols.SoapException ex)
@@ -541,6 +544,19 @@ namespace Seldara.LVDR
 				{
 					WriteToLog(virtualMachine, "ERROR: SetCustomField (2) could not be finished within the expected time period (" + ex.Status + "). Backup process of VM " + virtualMachine.Name + " canceled.", EventLogEntryType.Error, 0, wlKickoffLog: true);
 					eLog.Add(virtualMachine, 2, "SetCustomField (2) could not be finished within the expected time period. Backup process cancelled.");
+					try
+					{
+						if (!CommitAllSnapshots(virtualMachine))
+						{
+							WriteToLog(virtualMachine, "WARNING: Failed to commit snapshot.", EventLogEntryType.Warning, 0, wlKickoffLog: true);
+							eLog.Add(virtualMachine, 5, "Failed to commit snapshot");
+						}
+					}
+					catch (System.Net.WebException)
+					{
+						WriteToLog(virtualMachine, "ERROR: CommitAllSnapshots (3) could not be finished within the expected time period.", EventLogEntryType.Error, 0, wlKickoffLog: true);
+						eLog.Add(virtualMachine, 2, "CommitAllSnapshots (3) could not be finished within the expected time period.");
+					}
 					return;
 				}
 				WriteToLog(virtualMachine, "Disks exported (succ): " + exportedDisks.Count + ", disks to export: " + disksToExport.Count + " (retry: " + virtualMachine.VMretryRequested + ")", LOGLEVEL_TWO);
