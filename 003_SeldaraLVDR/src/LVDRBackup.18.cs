@@ -313,7 +313,7 @@ namespace Seldara.LVDR
                                 // Looks for an existing proxy VM whose name starts with "lvdrepx"
                                 // and ends with this IP's last octet. Its presence means the
                                 // address may still belong to a leftover proxy.
-                                VirtualMachine machine = base.backupVMsList.Find(vvv => vvv.Name.StartsWith("lvdrepx") && vvv.Name.EndsWith(ip.ToString().Substring(ip.ToString().LastIndexOf(".") + 1)));
+                                VirtualMachine machine = base.backupVMsList.Find(vvv => vvv.Name.StartsWith("lvdrepx") && vvv.Name.EndsWith("_" + ip.ToString().Substring(ip.ToString().LastIndexOf(".") + 1)));
                                 if (machine == null)
                                 {
                                     base.WriteToLog(null, "New proxy ip detected: " + ip.ToString(), LOGLEVEL_THREE);
@@ -673,8 +673,8 @@ namespace Seldara.LVDR
 
         /// <summary>
         /// Sets isStopped, then cancels running or queued LVDR tasks. An empty taskId cancels all
-        /// of them. A given taskId stops the loop at the first running or queued task, whether or
-        /// not it matched. Returns false only if listing or iterating the tasks throws.
+        /// of them. A given taskId cancels only the running or queued task that matches it. Returns
+        /// false only if listing or iterating the tasks throws.
         /// </summary>
         public bool CancelAllLVDRJobs(string taskId)
         {
@@ -696,8 +696,8 @@ namespace Seldara.LVDR
                                 if (taskId == task.task.Value)
                                 {
                                     base.GetVimVcenter(null).CancelTask(task.task);
+                                    break;
                                 }
-                                break;
                             }
                         }
                         catch
