@@ -35,9 +35,9 @@ namespace Seldara.LVDR
             // A machine-level backup value covers the machine whatever the run-now target is.
             if (!String.IsNullOrEmpty(_VMvalueBackup)) return true;
 
-            // A datacenter target covers every machine without checking that the machine belongs
-            // to it.
-            if (datacenterList.Find(delegate(Datacenter d) { return d.Id == _runNowValue; }) != null) return true;
+            // A datacenter target covers only the machines that belong to it.
+            if (datacenterList.Find(delegate(Datacenter d) { return d.Id == _runNowValue; }) != null)
+                if (FindDatacenter(v) != null && FindDatacenter(v).Id == _runNowValue) return true;
 
             if (resourcePoolList.Find(delegate(ResourcePool p) { return p.Id == _runNowValue; }) != null)
                 if (IsInResourcePool(resourcePoolList.Find(delegate(ResourcePool p) { return p.Id == _runNowValue; }).Id, v, true))
@@ -69,7 +69,7 @@ namespace Seldara.LVDR
             // A display-name rule is checked against all smart elements of the current backup
             // group, not only the rule that matched.
             if (dp.DataSet.SmartElements.FindBybackupgrouptypereferenceKey(_backupGroup, "displaynamematch", _runNowValue) != null)
-                if (MatchSmartCriteria(_backupGroup, v, dp.DataSet.SmartElements.Select("backupgroup='" + _backupGroup + "'")))
+                if (MatchSmartCriteria(_backupGroup, v, dp.DataSet.SmartElements.Select("backupgroup='" + EscapeFilterValue(_backupGroup) + "'")))
                     return true;
 
             return false;

@@ -676,18 +676,18 @@ namespace Seldara.LVDR
                         // Looks up the group's snapfreespace parameter. An empty value means the 2
                         // GB default and "-1" means disabled. A missing row throws on [0], and the
                         // catch also prints the default.
-                        string snapfreespace = dp.DataSet.Parameters.Select("backupgroup='" + _backupGroup + "' and exportmethod='" + ExportMethod + "' and name='snapfreespace'")[0]["value"].ToString();
+                        string snapfreespace = dp.DataSet.Parameters.Select("backupgroup='" + EscapeFilterValue(_backupGroup) + "' and exportmethod='" + ExportMethod + "' and name='snapfreespace'")[0]["value"].ToString();
                         if (String.IsNullOrEmpty(snapfreespace))
                             snapshotassist += "\r\n\tSnapshot Space avail.: 2 GB (default)";
                         else if (snapfreespace == "-1")
                             snapshotassist += "\r\n\tSnapshot Space avail.: disabled";
                         else
-                            snapshotassist += "\r\n\tSnapshot Space avail.: " + snapfreespace + " " + dp.DataSet.Parameters.Select("backupgroup='" + _backupGroup + "' and exportmethod='" + ExportMethod + "' and name='snapfreespaceunit'")[0]["value"].ToString();
+                            snapshotassist += "\r\n\tSnapshot Space avail.: " + snapfreespace + " " + dp.DataSet.Parameters.Select("backupgroup='" + EscapeFilterValue(_backupGroup) + "' and exportmethod='" + ExportMethod + "' and name='snapfreespaceunit'")[0]["value"].ToString();
                     } catch {
                         snapshotassist += "\r\n\tSnapshot Space avail.: 2 GB (default)";
                     }
                     try {
-                        snapshotassist += "\r\n\tAlternate Snapshot dir: " + dp.DataSet.Parameters.Select("backupgroup='" + _backupGroup + "' and exportmethod='" + ExportMethod + "' and name='customSnapDir'")[0]["value"].ToString();
+                        snapshotassist += "\r\n\tAlternate Snapshot dir: " + dp.DataSet.Parameters.Select("backupgroup='" + EscapeFilterValue(_backupGroup) + "' and exportmethod='" + ExportMethod + "' and name='customSnapDir'")[0]["value"].ToString();
                     } catch { }
                     final_mail_string += "\r\n" + snapshotassist;
                     if (EarlyParallelExecution) {

@@ -2731,7 +2731,7 @@ namespace Seldara.LVDR {
 
                                         // A disk enters a group once per group id, VM, bus and
                                         // unit.
-                                        if (dp.DataSet.VmGroupsDisks.Select("groupid='" + de.Value + "' AND unitnumber=" + dr["UnitNumber"] + " AND busnumber=" + dr["BusNumber"] + " AND vmname='" + dr["vmName"] + "'").Length == 0) {
+                                        if (dp.DataSet.VmGroupsDisks.Select("groupid='" + de.Value.ToString().Replace("'", "''") + "' AND unitnumber=" + dr["UnitNumber"] + " AND busnumber=" + dr["BusNumber"] + " AND vmname='" + dr["vmName"] + "'").Length == 0) {
                                             dp.DataSet.VmGroupsDisks.Rows.Add(drVmGroupDisk);
                                             tmp.Disks.Add("scsi" + bkUnitController.ToString() + ":" + bkUnitNumber.ToString());
                                             tmp2.Disks.Add("scsi" + bkUnitController.ToString() + ":" + bkUnitNumber.ToString());
@@ -3146,7 +3146,7 @@ namespace Seldara.LVDR {
                     int i = 0;
                     foreach (LVDR_DataSet.BackupItemsRow row in dp.DataSet.BackupItems.Rows) {
                         if (row.ID == vm.Value) {
-                            if (dp.DataSet.VmGroups.Select("vmname='" + vm.Value + "' AND groupid='" + row.backupGroup + "'").Length < 1) {
+                            if (dp.DataSet.VmGroups.Select("vmname='" + vm.Value + "' AND groupid='" + row.backupGroup.Replace("'", "''") + "'").Length < 1) {
                                 dp.DataSet.VmGroups.Rows.Add(
                                 row.backupGroup,
                                 vm.Value,
