@@ -369,8 +369,7 @@ namespace Seldara.LVDR
                 #endregion
 
                 // The ExportMethod check happens only inside a valid setup. An unknown method
-                // returns early, but the finally block still runs, so cleanup and status are done
-                // while the mail is still sent.
+                // marks the run as not closed normally, and cleanup, status and mail still follow.
                 if (IsValidBackupSetup()) {
                     if (this.ExportMethod == "import") {
                         // An import without a disk bus/unit targets the run-now value directly.
@@ -384,7 +383,7 @@ namespace Seldara.LVDR
                         RunBackup();
                     } else {
                         WriteToLog(null, "ERROR: Unknown export method provided for this backup group: '" + this.ExportMethod + "'", EventLogEntryType.Error, 0, true);
-                        return;
+                        ClosedNormallyIndicator = false;
                     }
 
                 }
