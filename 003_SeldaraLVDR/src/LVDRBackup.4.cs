@@ -387,7 +387,7 @@ namespace Seldara.LVDR
                                     glob_backupLog.Append("\r\n\r\n\tWarnings:\r\n" + glob_warLogPMs.ToString());
                                 try
                                 {
-                                    if (eLog.IsPhysicalRow(eLog.Log.Rows[i]))
+                                    if (eLog.IsPhysicalRow(eLog.Log.Select("virtualmachine='" + vmvalue + "'")[0]))
                                     {
                                         glob_sumLogPMs.Append("\r\n\t" + vmname + "\t" + finalVmStatus);
                                     }
@@ -684,19 +684,19 @@ namespace Seldara.LVDR
 
             if (int.Parse(ip0.Substring(0, ip0.IndexOf("."))) > int.Parse(ip1.Substring(0, ip1.IndexOf("."))))
                 flagBigger = true;
-            if (!flagBigger)
+            if (!flagBigger && int.Parse(ip0.Substring(0, ip0.IndexOf("."))) == int.Parse(ip1.Substring(0, ip1.IndexOf("."))))
             {
                 ip0 = ip0.Substring(ip0.IndexOf(".") + 1);
                 ip1 = ip1.Substring(ip1.IndexOf(".") + 1);
                 if (int.Parse(ip0.Substring(0, ip0.IndexOf("."))) > int.Parse(ip1.Substring(0, ip1.IndexOf("."))))
                     flagBigger = true;
-                if (!flagBigger)
+                if (!flagBigger && int.Parse(ip0.Substring(0, ip0.IndexOf("."))) == int.Parse(ip1.Substring(0, ip1.IndexOf("."))))
                 {
                     ip0 = ip0.Substring(ip0.IndexOf(".") + 1);
                     ip1 = ip1.Substring(ip1.IndexOf(".") + 1);
                     if (int.Parse(ip0.Substring(0, ip0.IndexOf("."))) > int.Parse(ip1.Substring(0, ip1.IndexOf("."))))
                         flagBigger = true;
-                    if (!flagBigger)
+                    if (!flagBigger && int.Parse(ip0.Substring(0, ip0.IndexOf("."))) == int.Parse(ip1.Substring(0, ip1.IndexOf("."))))
                     {
                         ip0 = ip0.Substring(ip0.IndexOf(".") + 1);
                         ip1 = ip1.Substring(ip1.IndexOf(".") + 1);
