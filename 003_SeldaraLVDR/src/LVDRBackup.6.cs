@@ -39,16 +39,19 @@ namespace Seldara.LVDR
                 }
                 catch (Exception ex)
                 {
-                    WriteToLog(null, "ERROR: Failed to fetch a physical machine for address=" + dp.DataSet.Hosts.FindByCredentialsID(vmsitem.sourceHost).Address, EventLogEntryType.Error);
+                    WriteToLog(null, "ERROR: Failed to fetch a physical machine for source host=" + vmsitem.sourceHost, EventLogEntryType.Error);
                     WriteToLog(null, ex.ToString(), LOGLEVEL_TWO);
                     continue;
                 }
 
-                pmrow = dp.DataSet.PhysicalMachine.NewPhysicalMachineRow();
+                bool isNewPm = pmrow == null;
+                if (isNewPm)
+                    pmrow = dp.DataSet.PhysicalMachine.NewPhysicalMachineRow();
                 pmrow.host = dp.DataSet.Hosts.FindByCredentialsID(vmsitem.sourceHost).Address;
                 pmrow.username = dp.DataSet.Hosts.FindByCredentialsID(vmsitem.sourceHost).UserName;
                 pmrow.passphrase = dp.DataSet.Hosts.FindByCredentialsID(vmsitem.sourceHost).Password;
-                dp.DataSet.PhysicalMachine.AddPhysicalMachineRow(pmrow);
+                if (isNewPm)
+                    dp.DataSet.PhysicalMachine.AddPhysicalMachineRow(pmrow);
 
                 vm = new VirtualMachine(VirtualMachine.GeneratePhysicalId(pmrow));
                 vm.Name = pmrow.host;
