@@ -299,6 +299,7 @@ namespace Seldara.LVDR
                             continue;
                         }
 
+                        eProxy = null;
                         try
                         {
                             eProxy = GetVirtualMachine(new VirtualMachine(((ManagedObjectReference)result[2]).Value));
