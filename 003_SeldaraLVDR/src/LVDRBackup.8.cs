@@ -382,7 +382,7 @@ namespace Seldara.LVDR {
 					VMsInBackupGroup.Remove(vmInBackupGroup);
 					continue;
 				}
-				else if (VMtoBackup.Runtime.connectionState != Vim25Api.VirtualMachineConnectionState.connected)
+				else if (VMtoBackup.Runtime != null && VMtoBackup.Runtime.connectionState != Vim25Api.VirtualMachineConnectionState.connected)
 				{
 					string message = string.Format(@"ERROR: VM is unaccessible, connectionState " + VMtoBackup.Runtime.connectionState + ". Export is skipped.");
 					WriteToLog(VMtoBackup, message, System.Diagnostics.EventLogEntryType.Error, 0, true);
@@ -433,7 +433,7 @@ namespace Seldara.LVDR {
 								{
 									List<object> params2 = ((t as List<object>)[0] as List<object>);
 
-									if (h3.Name == (params2[1] as HostSystem).Name)
+									if (params2.Count > 1 && h3.Name == (params2[1] as HostSystem).Name)
 									{
 										htHostsWithEThreads[h3.Name] = int.Parse(htHostsWithEThreads[h3.Name].ToString()) + 1;
 									}
