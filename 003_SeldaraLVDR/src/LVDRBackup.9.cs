@@ -592,7 +592,7 @@ namespace Seldara.LVDR
                     // The controller and unit are prefixed onto the file name so that disks with
                     // the same name on different controllers do not collide. For example, "[ds]
                     // vm/disk.vmdk" on SCSI bus 0, unit 1 becomes "[ds] vm/scsi0_1_disk.vmdk".
-                    string prefix = Convert.ToString(disklablePrefix + disk.Controller.BusNumber + "_" + disk.UnitNumber + "_");
+                    string prefix = Convert.ToString(disklablePrefix + (disk.Controller == null ? "" : Convert.ToString(disk.Controller.BusNumber)) + "_" + disk.UnitNumber + "_");
                     int i = dirInclDisk.LastIndexOf('/');
                     // When the name has no '/', the prefix goes after the last double quote. When
                     // it has neither, i stays -1 and the prefix goes at the very start.
@@ -620,11 +620,14 @@ namespace Seldara.LVDR
                             if ((vd is VirtualDisk))
                             {
                                 VirtualDisk vtmpdi = (VirtualDisk)vd;
-                                Vim25Api.VirtualDiskFlatVer2BackingInfo offlineDiskBacking = (Vim25Api.VirtualDiskFlatVer2BackingInfo)vtmpdi.backing;
+                                Vim25Api.VirtualDeviceFileBackingInfo offlineDiskBacking = vtmpdi.backing as Vim25Api.VirtualDeviceFileBackingInfo;
 
                                 if (vtmpdi.key == disk.Key)
                                 {
-                                    tid = offlineDiskBacking.fileName;
+                                    if (offlineDiskBacking != null)
+                                    {
+                                        tid = offlineDiskBacking.fileName;
+                                    }
                                     break;
                                 }
                             }
