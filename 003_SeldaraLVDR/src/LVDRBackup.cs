@@ -423,10 +423,10 @@ namespace Seldara.LVDR
                 }
                 if (k > 2) break;
             }
-            // Counts as success only when nothing is left to unregister or exactly the allowed
+            // Counts as success only when nothing is left to unregister or at most the allowed
             // count minus one remain. Stopping early through retries or the initial incremental
             // path gives false.
-            if (VMsToUnregService.Count == 0 || VMsToUnregService.Count == getRegisterGenerationCount(orig) - 1)
+            if (VMsToUnregService.Count == 0 || VMsToUnregService.Count <= getRegisterGenerationCount(orig) - 1)
             {
                 return true;
             }
