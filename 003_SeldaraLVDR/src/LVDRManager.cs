@@ -435,7 +435,7 @@ namespace Seldara.LVDR
                     if (!string.IsNullOrEmpty(grpname))
                     {
                         VirtualMachine vm = vcBak.VmList.Find((machine) => { return machine.UUID == UUID; });
-                        for (int j = 0; j < vm.ModifiedConfig.Count; j++)
+                        for (int j = 0; vm != null && j < vm.ModifiedConfig.Count; j++)
                         {
                             if (vm.ModifiedConfig[j].BackupGroup == grpname)
                             {
@@ -447,7 +447,7 @@ namespace Seldara.LVDR
                 }
 
                 //delete the disk rows of this vm
-                for (int i = 0; i < vmRow.GetChildRows(dp.DataSet.relationVmGroups_VmGroupsDisks.RelationName).Length; i++)
+                for (int i = vmRow.GetChildRows(dp.DataSet.relationVmGroups_VmGroupsDisks.RelationName).Length - 1; i >= 0; i--)
                 {
                     DataRow row = vmRow.GetChildRows(dp.DataSet.relationVmGroups_VmGroupsDisks.RelationName)[i];
 
@@ -482,7 +482,7 @@ namespace Seldara.LVDR
                 {
                     string UUID = vmRows[i]["UUID"].ToString();
                     VirtualMachine vm = vcBak.VmList.Find((machine) => { return machine.UUID == UUID; });
-                    for (int j = 0; j < vm.ModifiedConfig.Count; j++)
+                    for (int j = 0; vm != null && j < vm.ModifiedConfig.Count; j++)
                     {
                         if (vm.ModifiedConfig[j].BackupGroup == bgrp)
                         {
@@ -630,11 +630,12 @@ namespace Seldara.LVDR
 
                 int current = 0;
                 count += backupGroupsPerVm.Count;
-                foreach (VirtualMachine vm in bak.VmList)
+                foreach (LVDRBackup vcBak in VCinventories.Values)
+                foreach (VirtualMachine vm in vcBak.VmList)
                 {
-                    if (bak.VCservice.RetrieveServiceContent(LVDRComponent.ServiceInstance).about.fullName.ToLower().IndexOf("esx") == -1)
+                    if (vcBak.VCservice.RetrieveServiceContent(LVDRComponent.ServiceInstance).about.fullName.ToLower().IndexOf("esx") == -1)
                     {
-                        bak.SetCustomField(LVDRManager.CUSTFIELDS_VDR_BACKUP_GROUP, "", vm.Value);
+                        vcBak.SetCustomField(LVDRManager.CUSTFIELDS_VDR_BACKUP_GROUP, "", vm.Value);
                     }
                     current++;
                     if (worker != null)
@@ -774,6 +775,7 @@ namespace Seldara.LVDR
                 if ((row.RowState != DataRowState.Deleted) && (backupgroup == row.GroupId) && (!bak.IsLVDRBackupVmName(bak.VmList.Find((vvv) => { return vvv.Value == row.VmName; }))))
                 {
                     VirtualMachine vm = bak.VmList.Find((vvv) => { return vvv.Value == row.VmName; });
+                    if (vm == null) continue;
                     vms.Add(vm);
                     bak.AddDatacenterToMap(vm, (Datacenter)bak.DatacenterList.Find((dd) => { return dd.Name.ToLower() == dp.DataSet.BackupItems.FindByIDbackupGroupdisk(vm.Value, backupgroup, "").datacenter.ToLower(); }));
                 }
@@ -857,6 +859,7 @@ namespace Seldara.LVDR
 
             try
             {
+                DbData.DataSet.VcbProxyDisks.Clear();
                 foreach (LVDR_DataSet.VcbProxyRow row in DbData.DataSet.VcbProxy.Rows)
                 {
                     if ((row.RowState != DataRowState.Deleted) && (string.IsNullOrEmpty(row.passphrase) == false))
@@ -864,7 +867,6 @@ namespace Seldara.LVDR
 
                         try
                         {
-                            DbData.DataSet.VcbProxyDisks.Clear();
                             WMIinfo wmi = new WMIinfo(row.username, row.passphrase);
                             ManagementObjectCollection disks = wmi.GetDiskInfo(row.host);
                             LVDR_DataSet.VcbProxyDisksRow proxyDisk = null;
