@@ -1803,7 +1803,7 @@ namespace Seldara.LVDR {
                 if (taskmor != null) {
                     object[] results = WaitForValuesVC(vm, taskmor);
 
-                    if (results[0].Equals(TaskInfoState.success)) {
+                    if ((results[0] != null) && results[0].Equals(TaskInfoState.success)) {
                         WriteToLog(vm, "SUCCESS: Snapshot comitted successfully.", LOGLEVEL_TWO);
                         return true;
                     }
@@ -2716,7 +2716,7 @@ namespace Seldara.LVDR {
 
                                 //check if we found the row in the disks-table
                                 foreach (System.Data.DataRow dr in dp.DataSet.Disks.Rows) {
-                                    if (dr["vmName"].ToString() == vm.Value) {
+                                    if ((dr["vmName"].ToString() == vm.Value) && (dr["BusNumber"].ToString() == bkUnitController.ToString()) && (dr["UnitNumber"].ToString() == bkUnitNumber.ToString())) {
                                         System.Data.DataRow drVmGroupDisk = dp.DataSet.VmGroupsDisks.NewRow();
 
                                         drVmGroupDisk["Index"] = idx;
