@@ -313,7 +313,6 @@ namespace Seldara.LVDR.Backup
 					if(backup != null)
 						backup.Disconnect();
 				}catch{};
-				try{base.Dispose();}catch{};
 			}
 		}
 
