@@ -124,6 +124,7 @@ namespace Seldara.LVDR
             if (tb == null)
             {
                 ErrorMessage = " Error running a backup!";
+                BackupRunning = false;
                 return;
             }
             Application.DoEvents();
