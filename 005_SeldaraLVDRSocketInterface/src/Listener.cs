@@ -32,7 +32,7 @@ namespace Seldara.LVDR.SocketInterface
 		System.ServiceProcess.ServiceBase parent;
 		/// <summary>
 		/// Persists across reads so a request split over several reads keeps its command number. It
-		/// is set back to 0 only when the connection ends.
+		/// is set back to 0 when a request completes or when the connection ends.
 		/// </summary>
 		short command;
 		#region data exchange functions
@@ -117,6 +117,32 @@ namespace Seldara.LVDR.SocketInterface
 			thread.Start();
 		}
 		
+		private static void EnsureRoom(ref byte[] buf, int needed)
+		{
+			if (needed > buf.Length)
+				Array.Resize(ref buf, Math.Max(needed, buf.Length * 2));
+		}
+		
+		private int ItemLength(byte[] buf, int i, int bytes)
+		{
+			if (i + 2 > bytes)
+				return -1;
+			int len = 2;
+			switch (GetShort(buf, i))
+			{
+				case 1: len = 6; break;
+				case 2: len = 3; break;
+				case 4: len = 10; break;
+				case 3:
+					int end = Array.IndexOf(buf, (byte)0, i + 2, bytes - i - 2);
+					if (end < 0)
+						return -1;
+					len = end - i + 1;
+					break;
+			}
+			return i + len > bytes ? -1 : len;
+		}
+		
 		public void StopService()
 		{
 			listener.Stop();
@@ -137,10 +163,20 @@ namespace Seldara.LVDR.SocketInterface
 			}
 			while(true)
 			{
-				TcpClient client = listener.AcceptTcpClient();
+				TcpClient client;
+				try
+				{
+					client = listener.AcceptTcpClient();
+				}
+				catch
+				{
+					// The listener was stopped.
+					return;
+				}
 				
 				NetworkStream stream = client.GetStream();
 				Byte[] buffer = new Byte[1024];
+				int carry = 0;
 				while(true)
 				{
 					
@@ -148,7 +184,7 @@ namespace Seldara.LVDR.SocketInterface
 					int i = 0;
 					try
 					{
-						bytes = stream.Read(buffer, 0, 1024);
+						bytes = stream.Read(buffer, carry, buffer.Length - carry);
 					}
 					catch
 					{
@@ -160,16 +196,29 @@ namespace Seldara.LVDR.SocketInterface
 						command = 0;
 						break;
 					}
+					bytes += carry;
+					carry = 0;
 					// The command number is read only at the start of a request, before any tagged
 					// values.
 					if (command==0)
 					{
+						if (bytes < 2)
+						{
+							carry = bytes;
+							continue;
+						}
 						command = GetShort(buffer, i);
 						i+=2;
 					}
 					int cmd=-1;
 					while(i<bytes)
 					{
+						if (ItemLength(buffer, i, bytes) < 0)
+						{
+							carry = bytes - i;
+							Array.Copy(buffer, i, buffer, 0, carry);
+							break;
+						}
 						cmd = GetShort(buffer, i);
 						i+=2;
 						switch(cmd)
@@ -250,6 +299,7 @@ namespace Seldara.LVDR.SocketInterface
 						// The request buffer is reused for the reply.
 						Array.Clear(buffer, 0, buffer.Length );//erase previousely read data, just in case
 						clientInterface.ClearArguments();
+						command = 0;
 						i=0;
 						
 						// Each result type is drained in a fixed order: bools, ints, strings, then
@@ -263,6 +313,7 @@ namespace Seldara.LVDR.SocketInterface
 								while(true)
 								{
 									bool pp = clientInterface.getBoolRez();
+									EnsureRoom(ref buffer, i + 3);
 									SetShort(2).CopyTo(buffer, i);//BoolId
 									i+=2;
 									BitConverter.GetBytes(pp).CopyTo(buffer, i);
@@ -275,6 +326,7 @@ namespace Seldara.LVDR.SocketInterface
 								while(true)
 								{
 									int pp = clientInterface.getIntRez();
+									EnsureRoom(ref buffer, i + 6);
 									SetShort(1).CopyTo(buffer, i);//IntId
 									i+=2;
 									SetInt(pp).CopyTo(buffer, i);
@@ -292,6 +344,7 @@ namespace Seldara.LVDR.SocketInterface
 									// At most 448 characters, so one string takes at most 451
 									// bytes with its tag and terminator.
 									char[] chars = rez.ToCharArray(0, Math.Min(rez.Length,448));//Reduce the length to 448
+									EnsureRoom(ref buffer, i + chars.Length + 3);
 									SetShort(3).CopyTo(buffer, i);//StringId
 									i+=2;
 									for(int ii=0; ii<chars.Length; ii++)
@@ -312,6 +365,7 @@ namespace Seldara.LVDR.SocketInterface
 								while(true)
 								{
 									long pp = clientInterface.getLongRez();
+									EnsureRoom(ref buffer, i + 10);
 									SetShort(4).CopyTo(buffer, i);//LongId
 									i+=2;
 									SetLong(pp).CopyTo(buffer, i);
@@ -319,6 +373,7 @@ namespace Seldara.LVDR.SocketInterface
 								}
 							}
 							catch{}
+							EnsureRoom(ref buffer, i + 2);
 							SetShort(DSClientInterface.endCommand).CopyTo(buffer, i);
 							i+=2;
 						}
@@ -343,7 +398,15 @@ namespace Seldara.LVDR.SocketInterface
 							SetShort(DSClientInterface.endCommand).CopyTo(buffer, i);
 							i+=2;
 						}
-						stream.Write(buffer, 0, i);
+						try
+						{
+							stream.Write(buffer, 0, i);
+						}
+						catch
+						{
+							command = 0;
+							break;
+						}
 					}
 				}
 				

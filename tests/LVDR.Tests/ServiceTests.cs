@@ -37,6 +37,14 @@ namespace LVDR.Tests {
 
     // Sends one command with its values; returns the reply's values, or throws with the error text.
     public static object[] Send(dsclient_commands cmd, params object[] args) {
+      using (var client = new TcpClient("127.0.0.1", 4407)) {
+        byte[] req = Request(cmd, args);
+        client.GetStream().Write(req, 0, req.Length);
+        return Reply(client.GetStream());
+      }
+    }
+
+    public static byte[] Request(dsclient_commands cmd, params object[] args) {
       var req = new MemoryStream();
       var w = new BinaryWriter(req);
       w.Write((short)cmd);
@@ -47,24 +55,25 @@ namespace LVDR.Tests {
         else { w.Write((short)4); w.Write((long)a); }
       }
       w.Write((short)127);
-      using (var client = new TcpClient("127.0.0.1", 4407)) {
-        client.GetStream().Write(req.ToArray(), 0, (int)req.Length);
-        var r = new BinaryReader(client.GetStream());
-        short status = r.ReadInt16();
-        var values = new List<object>();
-        for (short tag; (tag = r.ReadInt16()) != 127; ) {
-          if (tag == 1) values.Add(r.ReadInt32());
-          else if (tag == 2) values.Add(r.ReadBoolean());
-          else if (tag == 4) values.Add(r.ReadInt64());
-          else {
-            var s = new List<char>();
-            for (byte b; (b = r.ReadByte()) != 0; ) s.Add((char)b);
-            values.Add(new string(s.ToArray()));
-          }
+      return req.ToArray();
+    }
+
+    public static object[] Reply(Stream stream) {
+      var r = new BinaryReader(stream);
+      short status = r.ReadInt16();
+      var values = new List<object>();
+      for (short tag; (tag = r.ReadInt16()) != 127; ) {
+        if (tag == 1) values.Add(r.ReadInt32());
+        else if (tag == 2) values.Add(r.ReadBoolean());
+        else if (tag == 4) values.Add(r.ReadInt64());
+        else {
+          var s = new List<char>();
+          for (byte b; (b = r.ReadByte()) != 0; ) s.Add((char)b);
+          values.Add(new string(s.ToArray()));
         }
-        if (status != 0) throw new InvalidOperationException((string)values[0]);
-        return values.ToArray();
       }
+      if (status != 0) throw new InvalidOperationException((string)values[0]);
+      return values.ToArray();
     }
 
     public static string Error(dsclient_commands cmd, params object[] args) =>
@@ -120,6 +129,25 @@ namespace LVDR.Tests {
       Assert.Empty(Service.Send(dsclient_commands.setConverterCredentials, "convadmin", "old-pass"));
       Assert.Empty(Service.Send(dsclient_commands.setConverterCredentials, "convadmin", "Conv-pass1"));
       Assert.Equal(new object[] { "convadmin", "Conv-pass1" }, Service.Send(dsclient_commands.getConverterCredentials));
+    }
+
+    // A request that arrives in pieces (here cut after its first byte, then inside a string) is read whole, and a
+    // second request on the same connection is read from its own command number.
+    [Fact]
+    public void RequestsSplitOverReadsOrSentOnOneConnectionAreAnswered() {
+      byte[] status = Service.Request(dsclient_commands.checkToolStatus), version = Service.Request(dsclient_commands.checkVersion, "7.0", 0L, "7.0", "1.0", "W");
+      using (var client = new TcpClient("127.0.0.1", 4407) { ReceiveTimeout = 20000 }) {
+        NetworkStream stream = client.GetStream();
+        void SendInTwo(byte[] req, int cut) {
+          stream.Write(req, 0, cut);
+          Thread.Sleep(500);
+          stream.Write(req, cut, req.Length - cut);
+        }
+        SendInTwo(status, 1);
+        Assert.StartsWith("Tool is ", (string)Service.Reply(stream)[0]);
+        SendInTwo(version, 5);  // cut after the first "7"
+        Assert.Equal(HardwareKeyGen.Value(), (long)Service.Reply(stream).Single());
+      }
     }
 
     [Fact]
