@@ -1,6 +1,6 @@
 #!/usr/bin/env bash
 # Starts MariaDB if it is not running, creates the database DSVDRL and the user lvdr (password lvdr)
-# if missing, and loads the schema 003_SeldaraLVDR/db/DSVDRL.sql. Safe to run again.
+# if missing, and loads the schema DSVDRLlib/db/DSVDRL.sql. Safe to run again.
 set -e
 cd "$(dirname "$0")"
 if ! mysqladmin ping --silent >/dev/null 2>&1; then
@@ -16,5 +16,5 @@ CREATE USER IF NOT EXISTS 'lvdr'@'localhost' IDENTIFIED BY 'lvdr';
 CREATE USER IF NOT EXISTS 'lvdr'@'127.0.0.1' IDENTIFIED BY 'lvdr';
 GRANT ALL ON DSVDRL.* TO 'lvdr'@'localhost', 'lvdr'@'127.0.0.1';
 SQL
-mysql -u root DSVDRL < 003_SeldaraLVDR/db/DSVDRL.sql
+mysql -u root DSVDRL < DSVDRLlib/db/DSVDRL.sql
 echo "MariaDB is running; database DSVDRL is ready."

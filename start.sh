@@ -6,12 +6,12 @@ set -e
 cd "$(dirname "$0")"
 [ -n "$DISPLAY" ] || exec xvfb-run -a "$0" "$@"
 bash db.sh
-dotnet build 004_SeldaraLVDR/DSVDRLListenerService.csproj -nologo -v q
+dotnet build DSVDRLListenerService/DSVDRLListenerService.csproj -nologo -v q
 dir=/var/lib/lvdr
 rm -f $dir/*.lock  # the listener exits without removing its lock file
 mkdir -p $dir/Logs
 export MONO_IOMAP=all MONO_EVENTLOG_TYPE=local:$dir/eventlog
-exe=004_SeldaraLVDR/bin/Debug/net48/DSVDRLListenerService.exe
+exe=DSVDRLListenerService/bin/Debug/net48/DSVDRLListenerService.exe
 mono-service --no-daemon -l:$dir/listener.lock $exe & listener=$!
 trap 'kill $listener $scheduler; wait' INT TERM
 # the scheduler starts once the listener is up: two processes writing the first event-log entries at once collide
