@@ -290,7 +290,7 @@ namespace Seldara.LVDR
 			return null;
 		}
 
-        #region DS-3280
+        #region Registration host
         /// <summary>
         /// Picks the valid host with the fewest registered backups, stopping early at the first
         /// valid host with none. Returns null when no host is valid.
