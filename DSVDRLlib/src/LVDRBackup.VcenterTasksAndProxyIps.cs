@@ -27,18 +27,17 @@ namespace Seldara.LVDR
         /// </summary>
         public List<VirtualMachine> GetVmsInVc(ManagedObjectReference folderRef)
         {
-            List<VirtualMachine> list;
-            PropertySpec item = new PropertySpec {
+            PropertySpec datacenterProps = new PropertySpec {
                 type = "Datacenter",
                 all = false,
                 allSpecified = true
             };
-            PropertySpec spec2 = new PropertySpec {
+            PropertySpec folderProps = new PropertySpec {
                 type = "Folder",
                 all = false,
                 allSpecified = true
             };
-            PropertySpec spec3 = new PropertySpec {
+            PropertySpec vmProps = new PropertySpec {
                 type = "VirtualMachine",
                 all = false,
                 allSpecified = true,
@@ -47,45 +46,45 @@ namespace Seldara.LVDR
             // The traversal specs all point back to the recursive "traverseChild" spec. That lets
             // the property collector walk down from the root folder through datacenters, host
             // folders, compute resources and vApps.
-            TraversalSpec spec4 = new TraversalSpec {
+            TraversalSpec computeResourceToHost = new TraversalSpec {
                 type = "ComputeResource",
                 path = "host",
                 skip = false,
                 selectSet = new SelectionSpec[] { new SelectionSpec() }
             };
-            spec4.selectSet[0].name = "traverseChild";
-            TraversalSpec spec5 = new TraversalSpec {
+            computeResourceToHost.selectSet[0].name = "traverseChild";
+            TraversalSpec datacenterToHostFolder = new TraversalSpec {
                 type = "Datacenter",
                 path = "hostFolder",
                 skip = false,
                 selectSet = new SelectionSpec[] { new SelectionSpec() }
             };
-            spec5.selectSet[0].name = "traverseChild";
+            datacenterToHostFolder.selectSet[0].name = "traverseChild";
             // skip = true means the vmFolder object itself is not reported. Its children are still
             // walked.
-            TraversalSpec spec6 = new TraversalSpec {
+            TraversalSpec datacenterToVmFolder = new TraversalSpec {
                 type = "Datacenter",
                 path = "vmFolder",
                 skip = true,
                 selectSet = new SelectionSpec[] { new SelectionSpec() }
             };
-            spec6.selectSet[0].name = "traverseChild";
-            TraversalSpec spec7 = new TraversalSpec {
+            datacenterToVmFolder.selectSet[0].name = "traverseChild";
+            TraversalSpec vAppToVm = new TraversalSpec {
                 type = "VirtualApp",
                 path = VMFOLDER_VM,
                 skip = false,
                 selectSet = new SelectionSpec[] { new SelectionSpec() }
             };
-            spec7.selectSet[0].name = "traverseChild";
+            vAppToVm.selectSet[0].name = "traverseChild";
             // This is the recursive folder spec. Its first select entry is renamed to its own name
             // further down, so nested folders are walked to any depth.
-            TraversalSpec spec8 = new TraversalSpec {
+            TraversalSpec traverseChild = new TraversalSpec {
                 type = "Folder",
                 name = "traverseChild",
                 path = "childEntity",
                 skip = false
             };
-            spec8.selectSet = new SelectionSpec[] { new SelectionSpec(), spec6, spec4, spec5, spec7 };
+            traverseChild.selectSet = new SelectionSpec[] { new SelectionSpec(), datacenterToVmFolder, computeResourceToHost, datacenterToHostFolder, vAppToVm };
             try
             {
                 // Servers whose version starts with "2" get no VirtualApp traversal, because that
@@ -93,7 +92,7 @@ namespace Seldara.LVDR
                 // vApps is kept.
                 if (base.GetVimVcenter(null).RetrieveServiceContent(LVDRComponent.ServiceInstance).about.version.StartsWith("2"))
                 {
-                    spec8.selectSet = new SelectionSpec[] { new SelectionSpec(), spec6, spec4, spec5 };
+                    traverseChild.selectSet = new SelectionSpec[] { new SelectionSpec(), datacenterToVmFolder, computeResourceToHost, datacenterToHostFolder };
                 }
             }
             catch
@@ -101,12 +100,12 @@ namespace Seldara.LVDR
             }
             // This must run after the selectSet is chosen. Both branches create a fresh empty
             // SelectionSpec at index 0, and this line names it.
-            spec8.selectSet[0].name = spec8.name;
+            traverseChild.selectSet[0].name = traverseChild.name;
             ObjectSpec objectSpec = new ObjectSpec();
-            int num = 0;
-            // Up to 5 attempts, with a 15 s pause (0x3a98 ms) after each failed one. If all
+            int attempt = 0;
+            // Up to 5 attempts, with a 15 s pause (TIMEOUT_VIX_GUESTINFO) after each failed one. If all
             // attempts fail, obj stays null and the query below goes ahead without a root.
-            while (num < 5)
+            while (attempt < 5)
             {
                 try
                 {
@@ -115,53 +114,53 @@ namespace Seldara.LVDR
                 }
                 catch (Exception exception)
                 {
-                    base.WriteToLog(null, "ERROR: Failed to fetch rootFolder from vCenter (" + num + ", 5 ret).", LOGLEVEL_TWO);
+                    base.WriteToLog(null, "ERROR: Failed to fetch rootFolder from vCenter (" + attempt + ", 5 ret).", LOGLEVEL_TWO);
                     base.WriteToLog(null, exception.ToString(), LOGLEVEL_THREE);
                 }
-                num++;
-                Thread.Sleep(0x3a98);
+                attempt++;
+                Thread.Sleep(TIMEOUT_VIX_GUESTINFO);
             }
-            objectSpec.selectSet = new SelectionSpec[] { spec8 };
+            objectSpec.selectSet = new SelectionSpec[] { traverseChild };
             // The VirtualMachine spec comes first, but order does not matter here. Datacenter and
             // Folder specs are listed with all = false and no pathSet, so those objects are
             // returned with no properties.
-            PropertyFilterSpec spec9 = new PropertyFilterSpec {
-                propSet = new PropertySpec[] { spec3, item, spec2 },
+            PropertyFilterSpec filter = new PropertyFilterSpec {
+                propSet = new PropertySpec[] { vmProps, datacenterProps, folderProps },
                 objectSet = new ObjectSpec[] { objectSpec }
             };
-            ObjectContent[] cToken = null;
-            num = 0;
+            ObjectContent[] contents = null;
+            attempt = 0;
             // Same policy of 5 attempts with a 15 s pause. If every attempt fails or returns null,
-            // cToken is null and the loop below throws NullReferenceException.
-            while (num < 5)
+            // contents is null and the loop below throws NullReferenceException.
+            while (attempt < 5)
             {
                 try
                 {
-                    cToken = base.GetVimVcenter(null).RetrieveProperties(base.GetVimVcenter(null).RetrieveServiceContent(LVDRComponent.ServiceInstance).propertyCollector, new PropertyFilterSpec[] { spec9 });
-                    if (cToken != null)
+                    contents = base.GetVimVcenter(null).RetrieveProperties(base.GetVimVcenter(null).RetrieveServiceContent(LVDRComponent.ServiceInstance).propertyCollector, new PropertyFilterSpec[] { filter });
+                    if (contents != null)
                     {
                         break;
                     }
                 }
-                catch (Exception exception2)
+                catch (Exception exception)
                 {
-                    base.WriteToLog(null, "ERROR: Failed to load VMs from vCenter (" + num + ", 5 ret).", LOGLEVEL_TWO);
-                    base.WriteToLog(null, exception2.ToString(), LOGLEVEL_THREE);
+                    base.WriteToLog(null, "ERROR: Failed to load VMs from vCenter (" + attempt + ", 5 ret).", LOGLEVEL_TWO);
+                    base.WriteToLog(null, exception.ToString(), LOGLEVEL_THREE);
                 }
-                num++;
-                Thread.Sleep(0x3a98);
+                attempt++;
+                Thread.Sleep(TIMEOUT_VIX_GUESTINFO);
             }
             ManagedObjectReference objVal = null;
             DynamicProperty[] dynamicPropertyArr = null;
             DynamicProperty property = null;
-            List<VirtualMachine> list2 = new List<VirtualMachine>();
-            for (int i = 0; i < cToken.Length; i++)
+            List<VirtualMachine> vms = new List<VirtualMachine>();
+            for (int i = 0; i < contents.Length; i++)
             {
-                ObjectContent content = cToken[i];
+                ObjectContent content = contents[i];
                 objVal = content.obj;
                 dynamicPropertyArr = content.propSet;
-                // flag marks a machine whose parent differs from folderRef, so it is left out.
-                bool flag = false;
+                // otherParent marks a machine whose parent differs from folderRef, so it is left out.
+                bool otherParent = false;
                 if ((dynamicPropertyArr != null) && (objVal.type == "VirtualMachine"))
                 {
                     VirtualMachine machine = new VirtualMachine(objVal.Value);
@@ -180,7 +179,7 @@ namespace Seldara.LVDR
                                 }
                                 else if (((property.name.ToLower() == "parent") && (folderRef != null)) && !((ManagedObjectReference) property.val).Value.Equals(folderRef.Value))
                                 {
-                                    flag = true;
+                                    otherParent = true;
                                 }
                             }
                         }
@@ -188,24 +187,23 @@ namespace Seldara.LVDR
                     catch
                     {
                     }
-                    if (!flag)
+                    if (!otherParent)
                     {
-                        list2.Add(machine);
+                        vms.Add(machine);
                     }
                 }
             }
             // This count covers every listed machine that passes IsLVDRBackupVmName, not only the
             // ones under folderRef.
             base.latestBackupVMsCount = 0;
-            foreach (VirtualMachine machine2 in list2)
+            foreach (VirtualMachine vm in vms)
             {
-                if (base.IsLVDRBackupVmName(machine2))
+                if (base.IsLVDRBackupVmName(vm))
                 {
                     base.latestBackupVMsCount++;
                 }
             }
-            list = list2;
-            return list;
+            return vms;
         }
 
         /// <summary>
@@ -228,7 +226,7 @@ namespace Seldara.LVDR
             }
             lock (this.IPaddressesProxyGlobal)
             {
-                int num = 0;
+                int pass = 0;
                 // There are 4 passes over all groups. A pass can end with only the cursor
                 // advanced, past an address that answered ping, so later passes try further into
                 // the range.
@@ -237,18 +235,18 @@ namespace Seldara.LVDR
                     IPAddress ip = null;
                     foreach (LVDR_DataSet.ProxyGroupRow row in base.dp.DataSet.ProxyGroup)
                     {
-                        string parameterValue;
-                        IPAddress address2;
-                        bool flag = false;
-                        foreach (LVDR_DataSet.ProxyGroupEsxRow row2 in base.dp.DataSet.ProxyGroupEsx)
+                        string endBound;
+                        IPAddress endAddress;
+                        bool hostInGroup = false;
+                        foreach (LVDR_DataSet.ProxyGroupEsxRow groupHost in base.dp.DataSet.ProxyGroupEsx)
                         {
-                            if ((row2.proxygroupId == row.id) && (row2.esxIp == LVDRComponent.GetIp(s)))
+                            if ((groupHost.proxygroupId == row.id) && (groupHost.esxIp == LVDRComponent.GetIp(s)))
                             {
-                                flag = true;
+                                hostInGroup = true;
                                 break;
                             }
                         }
-                        if (flag)
+                        if (hostInGroup)
                         {
                             if (!this.htProxyGroupLatestIp.Contains(row.id))
                             {
@@ -269,22 +267,22 @@ namespace Seldara.LVDR
                                 ip = IPAddress.Parse(this.htProxyGroupLatestIp[row.id].ToString());
                                 ip = LVDRComponent.IncrementIP(ip);
                             }
-                            parameterValue = row.endIp;
+                            endBound = row.endIp;
                             try
                             {
-                                if ((int.Parse(row.endIp.Substring(row.endIp.LastIndexOf(".") + 1)) + 1) < 0x100)
+                                if ((int.Parse(row.endIp.Substring(row.endIp.LastIndexOf(".") + 1)) + 1) < 256)
                                 {
-                                    parameterValue = (int.Parse(row.endIp.Substring(row.endIp.LastIndexOf(".") + 1)) + 1).ToString();
-                                    parameterValue = row.endIp.Substring(0, row.endIp.LastIndexOf(".") + 1) + parameterValue;
+                                    endBound = (int.Parse(row.endIp.Substring(row.endIp.LastIndexOf(".") + 1)) + 1).ToString();
+                                    endBound = row.endIp.Substring(0, row.endIp.LastIndexOf(".") + 1) + endBound;
                                 }
                             }
                             catch
                             {
                             }
-                            address2 = IPAddress.Parse(parameterValue);
+                            endAddress = IPAddress.Parse(endBound);
                             // Skips addresses already reserved by any job, stopping at the
                             // exclusive end bound.
-                            while (this.IPaddressesProxyGlobal.Contains(ip.ToString()) && IPaddressIsBigger(address2, ip))
+                            while (this.IPaddressesProxyGlobal.Contains(ip.ToString()) && IPaddressIsBigger(endAddress, ip))
                             {
                                 ip = LVDRComponent.IncrementIP(ip);
                             }
@@ -292,7 +290,7 @@ namespace Seldara.LVDR
                             {
                                 base.WriteToLog(null, "Proxy IP detection, exceeded proxy group ip range (ip addresses in use), proceeding with next proxy group...", LOGLEVEL_THREE);
                             }
-                            else if (!IPaddressIsBigger(address2, ip))
+                            else if (!IPaddressIsBigger(endAddress, ip))
                             {
                                 base.WriteToLog(null, "Proxy IP detection, exceeded proxy group ip range, proceeding with next proxy group...", LOGLEVEL_THREE);
                             }
@@ -320,27 +318,27 @@ namespace Seldara.LVDR
                                     // The address is reserved under this backup group before
                                     // returning, so the next caller skips it.
                                     this.IPaddressesProxyGlobal.Add(ip.ToString(), base._backupGroup);
-                                    ProxyNetConfig config2 = new ProxyNetConfig {
+                                    ProxyNetConfig config = new ProxyNetConfig {
                                         Ip = ip
                                     };
                                     // A bad netmask or gateway leaves that field unset; the
                                     // address is still handed out.
                                     try
                                     {
-                                        config2.NetMask = IPAddress.Parse(row.netMask);
+                                        config.NetMask = IPAddress.Parse(row.netMask);
                                     }
                                     catch
                                     {
                                     }
                                     try
                                     {
-                                        config2.Gateway = IPAddress.Parse(row.gateway);
+                                        config.Gateway = IPAddress.Parse(row.gateway);
                                     }
                                     catch
                                     {
                                     }
-                                    config2.Network = row.network;
-                                    config2.Datastore = row.datastore;
+                                    config.Network = row.network;
+                                    config.Datastore = row.datastore;
                                     if (this.htProxyGroupLatestIp.Contains(row.id))
                                     {
                                         this.htProxyGroupLatestIp[row.id] = ip.ToString();
@@ -349,7 +347,7 @@ namespace Seldara.LVDR
                                     {
                                         this.htProxyGroupLatestIp.Add(row.id, ip.ToString());
                                     }
-                                    return config2;
+                                    return config;
                                 }
                                 base.WriteToLog(null, "WARNING: Possibly unused proxy detected, VM-name: lvdrepx_" + base._backupGroup + "_" + ip.ToString().Substring(ip.ToString().LastIndexOf(".") + 1), LOGLEVEL_THREE);
                                 try
@@ -374,25 +372,25 @@ namespace Seldara.LVDR
                                     {
                                         base.WriteToLog(null, "Removed unused: " + ip.ToString(), LOGLEVEL_THREE);
                                         this.IPaddressesProxyGlobal.Add(ip.ToString(), base._backupGroup);
-                                        ProxyNetConfig config3 = new ProxyNetConfig {
+                                        ProxyNetConfig config = new ProxyNetConfig {
                                             Ip = ip
                                         };
                                         try
                                         {
-                                            config3.NetMask = IPAddress.Parse(row.netMask);
+                                            config.NetMask = IPAddress.Parse(row.netMask);
                                         }
                                         catch
                                         {
                                         }
                                         try
                                         {
-                                            config3.Gateway = IPAddress.Parse(row.gateway);
+                                            config.Gateway = IPAddress.Parse(row.gateway);
                                         }
                                         catch
                                         {
                                         }
-                                        config3.Network = row.network;
-                                        config3.Datastore = row.datastore;
+                                        config.Network = row.network;
+                                        config.Datastore = row.datastore;
                                         if (this.htProxyGroupLatestIp.Contains(row.id))
                                         {
                                             this.htProxyGroupLatestIp[row.id] = ip.ToString();
@@ -401,7 +399,7 @@ namespace Seldara.LVDR
                                         {
                                             this.htProxyGroupLatestIp.Add(row.id, ip.ToString());
                                         }
-                                        return config3;
+                                        return config;
                                     }
                                 }
                                 catch (Exception exception)
@@ -411,9 +409,9 @@ namespace Seldara.LVDR
                             }
                         }
                     }
-                    num++;
+                    pass++;
                 }
-                while (num < 4);
+                while (pass < 4);
             }
             return null;
         }
@@ -471,83 +469,83 @@ namespace Seldara.LVDR
             {
                 try
                 {
-                    string str = "Local DS-VDR";
+                    string productName = "Local DS-VDR";
                     Extension extension = null;
                     Description description = new Description {
-                        label = str,
-                        summary = str
+                        label = productName,
+                        summary = productName
                     };
-                    ExtensionClientInfo current = new ExtensionClientInfo {
+                    ExtensionClientInfo clientInfo = new ExtensionClientInfo {
                         company = "Seldara, Inc",
                         description = description,
                         type = "win32",
                         version = "14.2.0.0",
                         url = "http://www.seldara.example"
                     };
-                    KeyValue item = new KeyValue {
+                    KeyValue clientLabel = new KeyValue {
                         key = "LVDR.client.win32.label",
                         value = description.label
                     };
-                    KeyValue value2 = new KeyValue {
+                    KeyValue clientSummary = new KeyValue {
                         key = "LVDR.client.win32.summary",
-                        value = str
+                        value = productName
                     };
-                    KeyValue value3 = new KeyValue {
+                    KeyValue extensionLabel = new KeyValue {
                         key = "LVDR.label",
-                        value = str
+                        value = productName
                     };
-                    KeyValue value4 = new KeyValue {
+                    KeyValue extensionSummary = new KeyValue {
                         key = "LVDR.summary",
-                        value = str
+                        value = productName
                     };
                     ExtensionResourceInfo resource = new ExtensionResourceInfo {
                         locale = "en",
                         module = "extension",
-                        data = new KeyValue[] { item, value2, value3, value4 }
+                        data = new KeyValue[] { clientLabel, clientSummary, extensionLabel, extensionSummary }
                     };
-                    List<KeyValue> list = new List<KeyValue>();
-                    list.Add(item);
-                    list.Add(value2);
-                    list.Add(value3);
-                    list.Add(value4);
+                    List<KeyValue> resourceData = new List<KeyValue>();
+                    resourceData.Add(clientLabel);
+                    resourceData.Add(clientSummary);
+                    resourceData.Add(extensionLabel);
+                    resourceData.Add(extensionSummary);
                     extension = new Extension {
                         description = description,
                         version = "14.2.0.0",
                         key = LVDRvCenterExtensionKey,
                         lastHeartbeatTime = DateTime.Now,
-                        client = new ExtensionClientInfo[] { current },
+                        client = new ExtensionClientInfo[] { clientInfo },
                         resourceList = new ExtensionResourceInfo[] { resource }
                     };
                     // The task type array is sized from one DataProvider load and filled from a
                     // second load. The two row counts must match, or the array ends with null
                     // entries or overflows.
-                    ExtensionTaskTypeInfo[] infoArray = new ExtensionTaskTypeInfo[new DataProvider().DataSet.BackupGroups.Rows.Count];
+                    ExtensionTaskTypeInfo[] taskTypes = new ExtensionTaskTypeInfo[new DataProvider().DataSet.BackupGroups.Rows.Count];
                     ExtensionTaskTypeInfo info = null;
-                    KeyValue value5 = new KeyValue();
+                    KeyValue taskString = new KeyValue();
                     int index = 0;
                     foreach (LVDR_DataSet.BackupGroupsRow row in new DataProvider().DataSet.BackupGroups.Rows)
                     {
                         info = new ExtensionTaskTypeInfo {
                             taskID = "LVDR.Local DS-VDR Job: " + row.Name + " (" + ConvertBackupMethodString(row.ExportMethod) + ")"
                         };
-                        infoArray[index] = info;
+                        taskTypes[index] = info;
                         index++;
-                        value5 = new KeyValue {
+                        taskString = new KeyValue {
                             key = info.taskID + ".label",
                             value = "Local DS-VDR Job: " + row.Name + " (" + ConvertBackupMethodString(row.ExportMethod) + ")"
                         };
-                        list.Add(value5);
-                        value5 = new KeyValue {
+                        resourceData.Add(taskString);
+                        taskString = new KeyValue {
                             key = info.taskID + ".summary",
                             value = "Local DS-VDR Job: " + row.Name + " (" + ConvertBackupMethodString(row.ExportMethod) + ")"
                         };
-                        list.Add(value5);
+                        resourceData.Add(taskString);
                     }
                     // The resource now holds the four base strings plus a label and summary per
                     // task type.
-                    resource.data = list.ToArray();
+                    resource.data = resourceData.ToArray();
                     extension.resourceList[0] = resource;
-                    extension.taskList = infoArray;
+                    extension.taskList = taskTypes;
                     if ((vimExt = base.GetVimVcenter(null).FindExtension(base.GetVimVcenter(null).RetrieveServiceContent(LVDRComponent.ServiceInstance).extensionManager, LVDRvCenterExtensionKey)) == null)
                     {
                         try
@@ -561,18 +559,18 @@ namespace Seldara.LVDR
                     }
                     else
                     {
-                        bool flag = false;
+                        bool registered = false;
                         // The check and update run inside the loop. So the extension is updated
                         // once for each entry seen before this job's task type is found, and not
                         // at all if the registered taskList is empty.
-                        foreach (ExtensionTaskTypeInfo info2 in vimExt.taskList)
+                        foreach (ExtensionTaskTypeInfo registeredTaskType in vimExt.taskList)
                         {
-                            if (info2.taskID == ("LVDR.Local DS-VDR Job: " + this._backupGroup + " (" + ConvertBackupMethodString(this.ExportMethod) + ")"))
+                            if (registeredTaskType.taskID == ("LVDR.Local DS-VDR Job: " + this._backupGroup + " (" + ConvertBackupMethodString(this.ExportMethod) + ")"))
                             {
-                                flag = true;
+                                registered = true;
                                 break;
                             }
-                            if (!flag)
+                            if (!registered)
                             {
                                 vimExt.taskList = extension.taskList;
                                 base.GetVimVcenter(null).UpdateExtension(base.GetVimVcenter(null).RetrieveServiceContent(LVDRComponent.ServiceInstance).extensionManager, extension);
@@ -582,23 +580,23 @@ namespace Seldara.LVDR
                     // The job's vCenter task is attached to the datacenter of this group's first
                     // backup item. If there is none, or the name does not match, it uses the first
                     // known datacenter. An empty datacenterList throws here.
-                    string str3 = "";
-                    foreach (LVDR_DataSet.BackupItemsRow row2 in new DataProvider().DataSet.BackupItems.Rows)
+                    string datacenterName = "";
+                    foreach (LVDR_DataSet.BackupItemsRow backupItem in new DataProvider().DataSet.BackupItems.Rows)
                     {
-                        if (row2.backupGroup == this._backupGroup)
+                        if (backupItem.backupGroup == this._backupGroup)
                         {
-                            str3 = row2.datacenter;
+                            datacenterName = backupItem.datacenter;
                             break;
                         }
                     }
                     Datacenter dObj = null;
-                    if (str3 == "")
+                    if (datacenterName == "")
                     {
                         dObj = base.datacenterList[0];
                     }
                     else
                     {
-                        dObj = base.datacenterList.Find(dd => !string.IsNullOrEmpty(dd.Name) && (dd.Name.ToLower() == str3.Trim().ToLower()));
+                        dObj = base.datacenterList.Find(dd => !string.IsNullOrEmpty(dd.Name) && (dd.Name.ToLower() == datacenterName.Trim().ToLower()));
                         if (dObj == null)
                         {
                             dObj = base.datacenterList[0];
@@ -616,10 +614,10 @@ namespace Seldara.LVDR
                     this.bwGlobalVCtaskStateChecker.RunWorkerAsync();
                     this.globalVCtaskState = task.task;
                 }
-                catch (Exception exception2)
+                catch (Exception exception)
                 {
                     base.WriteToLog(null, "INFO: failed to create custom vCenter task", LOGLEVEL_TWO);
-                    base.WriteToLog(null, exception2.ToString(), LOGLEVEL_TWO);
+                    base.WriteToLog(null, exception.ToString(), LOGLEVEL_TWO);
                 }
                 new LocalizableMessage { key = "Local DS-VDR task description" };
             }
@@ -666,7 +664,7 @@ namespace Seldara.LVDR
             }
             catch (Exception exception)
             {
-                base.WriteToLog(null, "WARNING: Failed to set the vCenter custom task completed state", EventLogEntryType.Warning, 0x11, false);
+                base.WriteToLog(null, "WARNING: Failed to set the vCenter custom task completed state", EventLogEntryType.Warning, 17, false);
                 base.WriteToLog(null, exception.ToString(), LOGLEVEL_TWO);
             }
         }
@@ -733,18 +731,18 @@ namespace Seldara.LVDR
             Datastore datastore = null;
             try
             {
-                List<Datastore> list2 = base.GetDatastores(base.GetVimVcenter(null));
-                if (list2 == null)
+                List<Datastore> datastores = base.GetDatastores(base.GetVimVcenter(null));
+                if (datastores == null)
                 {
-                    base.WriteToLog(null, "ERROR: Fetching datastores failed. Aborting...", EventLogEntryType.Error, 0x11, false);
+                    base.WriteToLog(null, "ERROR: Fetching datastores failed. Aborting...", EventLogEntryType.Error, 17, false);
                 }
                 // The datastore name is the text between the leading "[" and the first "]". A null
                 // list or a missing match is only logged, and the next dereference then throws
                 // into the catch below.
-                datastore = list2.Find(ddd => ddd.Name == dir.Substring(1, dir.IndexOf("]") - 1));
+                datastore = datastores.Find(ddd => ddd.Name == dir.Substring(1, dir.IndexOf("]") - 1));
                 if (datastore == null)
                 {
-                    base.WriteToLog(null, "ERROR: Fetching datastore failed (FetchFilesInDir35). Aborting...", EventLogEntryType.Error, 0x11, false);
+                    base.WriteToLog(null, "ERROR: Fetching datastore failed (FetchFilesInDir35). Aborting...", EventLogEntryType.Error, 17, false);
                     base.WriteToLog(null, "Fetching datastore failed in FetchFilesInDir35", LOGLEVEL_TWO);
                     base.WriteToLog(null, "Dir: " + dir, LOGLEVEL_TWO);
                 }
@@ -758,11 +756,11 @@ namespace Seldara.LVDR
                     HostDatastoreBrowserSearchResults results = (HostDatastoreBrowserSearchResults) objArray[2];
                     if ((results != null) && (results.file != null))
                     {
-                        foreach (FileInfo info2 in results.file)
+                        foreach (FileInfo file in results.file)
                         {
-                            if ((info2 != null) && !string.IsNullOrEmpty(info2.path))
+                            if ((file != null) && !string.IsNullOrEmpty(file.path))
                             {
-                                list.Add(info2);
+                                list.Add(file);
                             }
                         }
                     }
@@ -774,7 +772,7 @@ namespace Seldara.LVDR
             }
             catch (Exception exception)
             {
-                base.WriteToLog(null, "WARNING: FetchFilesInDir failed " + exception.ToString(), EventLogEntryType.Error, 0x11, false);
+                base.WriteToLog(null, "WARNING: FetchFilesInDir failed " + exception.ToString(), EventLogEntryType.Error, 17, false);
             }
             return list;
         }
