@@ -544,18 +544,10 @@ namespace Seldara.LVDR
 				{
 					WriteToLog(virtualMachine, "ERROR: SetCustomField (2) could not be finished within the expected time period (" + ex.Status + "). Backup process of VM " + virtualMachine.Name + " canceled.", EventLogEntryType.Error, 0, wlKickoffLog: true);
 					eLog.Add(virtualMachine, 2, "SetCustomField (2) could not be finished within the expected time period. Backup process cancelled.");
-					try
+					if (!CommitAllSnapshots(virtualMachine))
 					{
-						if (!CommitAllSnapshots(virtualMachine))
-						{
-							WriteToLog(virtualMachine, "WARNING: Failed to commit snapshot.", EventLogEntryType.Warning, 0, wlKickoffLog: true);
-							eLog.Add(virtualMachine, 5, "Failed to commit snapshot");
-						}
-					}
-					catch (System.Net.WebException)
-					{
-						WriteToLog(virtualMachine, "ERROR: CommitAllSnapshots (3) could not be finished within the expected time period.", EventLogEntryType.Error, 0, wlKickoffLog: true);
-						eLog.Add(virtualMachine, 2, "CommitAllSnapshots (3) could not be finished within the expected time period.");
+						WriteToLog(virtualMachine, "WARNING: Failed to commit snapshot.", EventLogEntryType.Warning, 0, wlKickoffLog: true);
+						eLog.Add(virtualMachine, 5, "Failed to commit snapshot");
 					}
 					return;
 				}
