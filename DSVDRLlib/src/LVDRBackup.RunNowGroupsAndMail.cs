@@ -37,7 +37,10 @@ namespace Seldara.LVDR
 
             // A datacenter target covers only the machines that belong to it.
             if (datacenterList.Find(delegate(Datacenter d) { return d.Id == _runNowValue; }) != null)
-                if (FindDatacenter(v) != null && FindDatacenter(v).Id == _runNowValue) return true;
+            {
+                Datacenter vmDatacenter = FindDatacenter(v);
+                if (vmDatacenter != null && vmDatacenter.Id == _runNowValue) return true;
+            }
 
             if (resourcePoolList.Find(delegate(ResourcePool p) { return p.Id == _runNowValue; }) != null)
                 if (IsInResourcePool(resourcePoolList.Find(delegate(ResourcePool p) { return p.Id == _runNowValue; }).Id, v, true))
