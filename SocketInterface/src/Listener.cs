@@ -237,10 +237,10 @@ namespace Seldara.LVDR.SocketInterface
 							}
 							case 3:
 							{
-								char[] chars = new char[1024];
+								char[] chars = new char[buffer.Length];
 								int j=0;
 								// Each byte maps to one character in the range U+0000 to U+00FF.
-								while (buffer[i]!=0 && i<(1024-1))
+								while (buffer[i]!=0 && i<(buffer.Length-1))
 								{
 									chars[j] = Convert.ToChar(buffer[i]);
 									i+=1;
