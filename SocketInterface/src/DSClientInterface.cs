@@ -820,6 +820,13 @@ namespace Seldara.LVDR.SocketInterface
                     }
                 }
 
+                if (br == null)
+                {
+                    errorMsg = "cannot find backup set with ID: " + reqID;
+                    funcRez = false;
+                    return;
+                }
+
                 LVDRBackup lvdr = (LVDRBackup)tm.VC[tm.DbData.DataSet.Hosts.FindByCredentialsID(br.VcHost).Address];
                 if (lvdr == null)
                 {
@@ -1156,7 +1163,7 @@ namespace Seldara.LVDR.SocketInterface
 
                     foreach (string vmName in vmList)
                     {
-                        string datacenterName = tm.DbData.DataSet.BackupItems.FindByIDbackupGroupdisk(vmName, br.Name, "").datacenter;
+                        string datacenterName = tm.DbData.DataSet.BackupItems.FindByIDbackupGroupdisk(vmName, br.Name, disk).datacenter;
                         if (lvdr.DatacenterList.Find(delegate(Datacenter dc) { return dc.Name.ToLower() == datacenterName.ToLower(); }) == null)
                         {
                             errorMsg = "cannot find datacenter " + datacenterName + " in the " +
@@ -1223,6 +1230,11 @@ namespace Seldara.LVDR.SocketInterface
                     if (lvdr != null)
                     {
                         VmFolder vf = lvdr.FolderList.Find(delegate(VmFolder f) { return f.Id == itemID; });
+                        if (vf == null)
+                        {
+                            errorMsg = "cannot find folder " + itemID + " in inventory";
+                            return false;
+                        }
 
                         Vim25Api.ManagedObjectReference[] vmList = vf.Children;
                         for (int i = 0; i < vmList.Length; i++)
@@ -2129,6 +2141,12 @@ namespace Seldara.LVDR.SocketInterface
                 }
 
                 VmFolder vf = lvdr.FolderList.Find(delegate(VmFolder f) { return f.Id == itemID; });
+                if (vf == null)
+                {
+                    errorMsg = "cannot find folder " + itemID + " in inventory";
+                    funcRez = false;
+                    return;
+                }
 
                 vmList = ParseFolder(lvdr, vf);
             }

@@ -29,13 +29,32 @@ namespace LVDR.Tests {
       Assert.Empty(Service.Send(dsclient_commands.addToBackupGroup, 211, "DC1", web, "", 2, false));
       Assert.Empty(Service.Send(dsclient_commands.addToBackupGroup, 211, "DC1", web, "scsi0:1", 2, true));
       Assert.Equal("cannot find backup set with ID: 999", Service.Error(dsclient_commands.addToBackupGroup, 999, "DC1", web, "", 2, false));
+      Assert.Equal("cannot find backup set with ID: 999", Service.Error(dsclient_commands.addToBackupGroup, 999, "DC1", "group-v999", "", 2, false));
       Assert.Equal("The VM " + db + " is already part of the backup group", Service.Error(dsclient_commands.addToBackupGroup, 211, "DC1", db, "", 2, false));
       Assert.Equal("nothing to add", Service.Error(dsclient_commands.addToBackupGroup, 211, "DC1", "", "", 2, false));
       Assert.Empty(Service.Send(dsclient_commands.editBackupGroupItem, 211, db, "", 5, "DC1"));
       Assert.Empty(Service.Send(dsclient_commands.removeBackupGroupItem, 211, test, ""));
+      Assert.Equal("cannot find folder group-v999 in inventory", Service.Error(dsclient_commands.removeBackupGroupItem, 211, "group-v999", ""));
       Assert.Equal(new[] { db + "/5", web + "-scsi0:1/2", web + "/2" }.OrderBy(s => s), Items(new DataProvider().DataSet, "items"));
       Assert.True(InGroup("items", web) && !InGroup("items", test));
       Service.Send(dsclient_commands.removeBackupGroup, 211);
+    }
+
+    [Fact]
+    public void DisksOfAVmAlreadyInTheSetAreRecordedAndEditedUnderThatSet() {
+      CreateSet(215, "first");
+      CreateSet(216, "disks");
+      string web = Vm("web01");
+      Service.Send(dsclient_commands.addToBackupGroup, 215, "DC1", web, "", 2, false);
+      Assert.Empty(Service.Send(dsclient_commands.addToBackupGroup, 216, "DC1", web, "scsi0:0", 2, false));
+      Assert.Empty(Service.Send(dsclient_commands.addToBackupGroup, 216, "DC1", web, "scsi0:1", 2, false));
+      Assert.Empty(Service.Send(dsclient_commands.editBackupGroupItem, 216, web, "scsi0:1", 4, "DC1"));
+      var config = Inventory.VmList.Find(v => v.Value == web).ModifiedConfig;
+      Assert.Equal(new[] { "scsi0:0", "scsi0:1" }, config.Find(h => h.BackupGroup == "disks").Disks.Cast<string>());
+      Assert.Equal(2, config.Find(h => h.BackupGroup == "first").Disks.Count);
+      Assert.True(InGroup("disks", web));
+      Service.Send(dsclient_commands.removeBackupGroup, 215);
+      Service.Send(dsclient_commands.removeBackupGroup, 216);
     }
 
     [Fact]
@@ -66,6 +85,7 @@ namespace LVDR.Tests {
         Assert.Empty(SyncSet(213, "synced"));
         Assert.Empty(Service.Send(dsclient_commands.syncDBSetItem, 213, "DC1", Vm("web01"), "", 3, false));
         Assert.Equal("cannot find backup set with ID: 999", Service.Error(dsclient_commands.syncDBSetItem, 999, "DC1", Vm("web01"), "", 3, false));
+        Assert.Equal("cannot find folder group-v999 in inventory", Service.Error(dsclient_commands.syncDBSetItem, 213, "DC1", "group-v999", "", 3, false));
         Assert.Empty(Service.Send(dsclient_commands.EndSync, true));
         var data = new DataProvider().DataSet;
         Assert.Equal(new[] { "synced" }, data.BackupGroups.Select(g => g.Name));
