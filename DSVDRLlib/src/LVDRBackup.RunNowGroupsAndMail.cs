@@ -234,16 +234,17 @@ namespace Seldara.LVDR
             if (diks.Count > 0)
             {
                 // A VM that is new to the group gets a new hierarchy entry holding all collected
-                // idents. For a VM already in the group, one added disk is appended to the first
-                // ModifiedConfig entry, and more than one is not recorded there.
+                // idents. For a VM already in the group, one added disk is appended to the
+                // group's ModifiedConfig entry, and more than one is not recorded there.
                 if (!grpexists)
                 {
                     vm1.ModifiedConfig.Add(new VmHierarchy(grpname, diks));
                 }
                 else
                 {
-                    if ( diks.Count == 1 )
-                    vm1.ModifiedConfig[0].Disks.Add(diks[0].ToString());
+                    VmHierarchy hier = vm1.ModifiedConfig.Find(h => h.BackupGroup == grpname);
+                    if ( diks.Count == 1 && hier != null )
+                    hier.Disks.Add(diks[0].ToString());
                 }
             }
         }

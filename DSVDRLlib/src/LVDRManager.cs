@@ -288,35 +288,31 @@ namespace Seldara.LVDR
                         {
 
                         }
-                        if (reconfigVM_taskMor != null)
+                        if (reconfigVM_taskMor != null && bak.WaitForValuesVC(vm, reconfigVM_taskMor)[0].Equals(TaskInfoState.success))
                         {
-                            object[] info = bak.WaitForValuesVC(vm, reconfigVM_taskMor);
-                            if (info[0].Equals(TaskInfoState.success))
+                            vm.Config.extraConfig = newExtraConfig.ToArray();
+                            vm.OriginalConfig.Clear();
+                            foreach (VmHierarchy item in vm.ModifiedConfig)
                             {
-                                vm.Config.extraConfig = newExtraConfig.ToArray();
-                                vm.OriginalConfig.Clear();
-                                foreach (VmHierarchy item in vm.ModifiedConfig)
-                                {
-                                    vm.OriginalConfig.Add(item.Clone() as VmHierarchy);
-                                }
-
-                                if (toolStripStatusLabel1 != null)
-                                {
-                                    toolStripStatusLabel1.ForeColor = Color.DarkGreen;
-                                    toolStripStatusLabel1.Text += " OK";
-                                    Thread.Sleep(600);
-                                    toolStripStatusLabel1.ForeColor = Color.Black;
-                                }
+                                vm.OriginalConfig.Add(item.Clone() as VmHierarchy);
                             }
-                            else
+
+                            if (toolStripStatusLabel1 != null)
                             {
-                                if (toolStripStatusLabel1 != null)
-                                {
-                                    toolStripStatusLabel1.ForeColor = Color.Red;
-                                    toolStripStatusLabel1.Text += " Failed";
-                                    Thread.Sleep(1000);
-                                    toolStripStatusLabel1.ForeColor = Color.Black;
-                                }
+                                toolStripStatusLabel1.ForeColor = Color.DarkGreen;
+                                toolStripStatusLabel1.Text += " OK";
+                                Thread.Sleep(600);
+                                toolStripStatusLabel1.ForeColor = Color.Black;
+                            }
+                        }
+                        else
+                        {
+                            if (toolStripStatusLabel1 != null)
+                            {
+                                toolStripStatusLabel1.ForeColor = Color.Red;
+                                toolStripStatusLabel1.Text += " Failed";
+                                Thread.Sleep(1000);
+                                toolStripStatusLabel1.ForeColor = Color.Black;
                             }
                         }
                     }
@@ -777,7 +773,7 @@ namespace Seldara.LVDR
                     VirtualMachine vm = bak.VmList.Find((vvv) => { return vvv.Value == row.VmName; });
                     if (vm == null) continue;
                     vms.Add(vm);
-                    bak.AddDatacenterToMap(vm, (Datacenter)bak.DatacenterList.Find((dd) => { return dd.Name.ToLower() == dp.DataSet.BackupItems.FindByIDbackupGroupdisk(vm.Value, backupgroup, "").datacenter.ToLower(); }));
+                    bak.AddDatacenterToMap(vm, (Datacenter)bak.DatacenterList.Find((dd) => { return dd.Name.ToLower() == ((LVDR_DataSet.BackupItemsRow)dp.DataSet.BackupItems.Select("ID='" + vm.Value + "' AND backupGroup='" + backupgroup.Replace("'", "''") + "'")[0]).datacenter.ToLower(); }));
                 }
             }
 
