@@ -280,9 +280,9 @@ namespace Seldara.LVDR
                             }
                         }
 
-                        if (!regVMresults[0].Equals(TaskInfoState.success)) // register task failed
+                        if (regVMresults == null || !regVMresults[0].Equals(TaskInfoState.success)) // register task failed
                         {
-                            WriteToLog(VMtoBackup, "ERROR: Failed to register target VM: " + ((Vim25Api.LocalizedMethodFault)(regVMresults[1])).localizedMessage, EventLogEntryType.Error, 123, true);
+                            WriteToLog(VMtoBackup, "ERROR: Failed to register target VM: " + (regVMresults == null ? "every attempt raised an exception" : ((Vim25Api.LocalizedMethodFault)(regVMresults[1])).localizedMessage), EventLogEntryType.Error, 123, true);
                             eLog.AddError(VMtoBackup, "Failed to (re-)register target VM.");
                             eLog.Add(VMtoBackup, 6, "\r\n\tStatus: ERROR\r\n");
                             SetCustomField(CUST_FIELD_BACKUP_STATUS, "Failed (incB: failed to register on export host)", VMtoBackup.Value); return true;
