@@ -936,7 +936,7 @@ namespace Seldara.LVDR
                                     }
                                     diskPos++;
                                 }
-                                if ((exists) && (!disksUsedByVolumes.Contains(diskPos)))
+                                if ((exists) && (!disksUsedByVolumes.Contains(diskPos)) && (selectedDisks.Contains(diskPos)))
                                 {
                                     disksUsedByVolumes.Add(diskPos);
                                 }
