@@ -61,9 +61,14 @@ namespace Seldara.LVDR
 
             VimBinding servEsx = GetVim(v, s);
 
-            // Find returns null if BackupDatastore is not on this host. The
-            // datastore.HostDatastoreBrowser access below then throws.
+            // Find returns null if BackupDatastore is not on this host; there is then no
+            // backup folder to list.
             Datastore datastore = GetDatastores(servEsx).Find(ddd => ddd.Name == BackupDatastore);
+            if (datastore == null)
+            {
+                WriteToLog(v, "WARNING: datastore " + BackupDatastore + " not found on host", LOGLEVEL_THREE);
+                return;
+            }
 
             HostDatastoreBrowserSearchSpec searchSpec = new HostDatastoreBrowserSearchSpec();
             searchSpec.query = new FileQuery[] { new FileQuery() };
