@@ -773,7 +773,8 @@ namespace Seldara.LVDR
                     VirtualMachine vm = bak.VmList.Find((vvv) => { return vvv.Value == row.VmName; });
                     if (vm == null) continue;
                     vms.Add(vm);
-                    bak.AddDatacenterToMap(vm, (Datacenter)bak.DatacenterList.Find((dd) => { return dd.Name.ToLower() == ((LVDR_DataSet.BackupItemsRow)dp.DataSet.BackupItems.Select("ID='" + vm.Value + "' AND backupGroup='" + backupgroup.Replace("'", "''") + "'")[0]).datacenter.ToLower(); }));
+                    string datacenterName = ((LVDR_DataSet.BackupItemsRow)dp.DataSet.BackupItems.Select("ID='" + vm.Value + "' AND backupGroup='" + backupgroup.Replace("'", "''") + "'")[0]).datacenter;
+                    bak.AddDatacenterToMap(vm, (Datacenter)bak.DatacenterList.Find((dd) => { return dd.Name.ToLower() == datacenterName.ToLower(); }));
                 }
             }
 
